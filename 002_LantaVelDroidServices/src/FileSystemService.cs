@@ -11,7 +11,6 @@ using Android.Widget;
 using AndroidX.Core.Content;
 using Java.IO;
 using Syvatec.Forms;
-using Syvatec.Forms.ManagementPages;
 using Syvatec.Forms.Resources;
 using Syvatec.Forms.Services;
 using Xamarin.Essentials;

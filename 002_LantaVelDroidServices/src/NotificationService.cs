@@ -1,5 +1,4 @@
 using System;
-using Android.Content.Res;
 using Android.OS;
 using Android.Util;
 using Android.Widget;

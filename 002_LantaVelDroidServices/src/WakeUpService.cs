@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content;
-using Android.Hardware.Display;
 using Android.OS;
 using Android.Util;
 using LantaVel.Forms.Services;

@@ -571,7 +571,7 @@ namespace LantaVel.Forms.Services
                                                                                                                       // give the plural text formatted with 3.
                                                                                                                       new_items = lists.lists.Where(i => i.to_engage).Count();
                                                                                                                       if (new_items > 0)
-                                                                                                                          notification = new_items == 1 ? LantaVel.Forms.Resources.AppResources.ThereIsANewPickingListToManage : String.Format(LantaVel.Forms.Resources.AppResources.ThereAre_NewPickingListsToManage, new_items);
+                                                                                                                          notification = new_items == 1 ? global::LantaVel.Forms.Resources.AppResources.ThereIsANewPickingListToManage : String.Format(global::LantaVel.Forms.Resources.AppResources.ThereAre_NewPickingListsToManage, new_items);
 
                                                                                                                       // The array is detached before Dispose, so the
                                                                                                                       // entries now held in PickingListItems stay usable.
@@ -606,7 +606,7 @@ namespace LantaVel.Forms.Services
                                                                                                                       // not only the new ones.
                                                                                                                       new_items = lists.lists.Where(i => i.to_engage).Count();
                                                                                                                       if (new_items > 0)
-                                                                                                                          notification = new_items == 1 ? LantaVel.Forms.Resources.AppResources.ThereIsANewPickingListToManage : String.Format(LantaVel.Forms.Resources.AppResources.ThereAre_NewPickingListsToManage, new_items);
+                                                                                                                          notification = new_items == 1 ? global::LantaVel.Forms.Resources.AppResources.ThereIsANewPickingListToManage : String.Format(global::LantaVel.Forms.Resources.AppResources.ThereAre_NewPickingListsToManage, new_items);
 
 
                                                                                                                       lists.lists = null;

@@ -2,7 +2,6 @@ using System;
 using Syvatec.Forms;
 using Syvatec.Forms.ViewModels;
 using Syvatec.Forms.Resources;
-using Syvatec.ObjectModel;
 using Syvatec.Forms.Services;
 using Xamarin.Forms;
 

@@ -5,11 +5,10 @@ namespace LantaVel.Forms.ViewModels
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Threading.Tasks;
-    using Syvatec.Forms;
     using Syvatec.Forms.ViewModels;
-    using LantaVel.Forms.Models;
-    using LantaVel.Forms.Services;
-    using LantaVel.Forms.Views;
+    using global::LantaVel.Forms.Models;
+    using global::LantaVel.Forms.Services;
+    using global::LantaVel.Forms.Views;
 
     /// <summary>
     /// Backs the list of products missing from the shelf: lookup by barcode, the active list, and

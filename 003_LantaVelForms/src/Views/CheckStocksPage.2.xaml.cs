@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace LantaVel.Forms.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CheckStocksPage : SfBackdropPage, Syvatec.Forms.ViewModels.IPageHasViewModel, Syvatec.Forms.Services.ICanCancelClosePage, Syvatec.Forms.ViewModels.IFABPage
     {
         /// <summary>
@@ -24,7 +23,7 @@ namespace LantaVel.Forms.Views
             }
 
             // Resources
-            Title = LantaVel.Forms.Resources.AppResources.CheckStocks;
+            Title = global::LantaVel.Forms.Resources.AppResources.CheckStocks;
             SetDynamicResource(BackgroundColorProperty, "Background");
             BackLayerRevealOption = RevealOption.Fill;
             Shell.SetNavBarHasShadow(this, false);
@@ -51,7 +50,7 @@ namespace LantaVel.Forms.Views
             stackTitle.SetDynamicResource(VisualElement.BackgroundColorProperty, "SurfacePrimary");
             Label labelTitle = new Label
             {
-                Text = LantaVel.Forms.Resources.AppResources.CheckStocks,
+                Text = global::LantaVel.Forms.Resources.AppResources.CheckStocks,
                 Style = (Style)Application.Current.Resources["TITLE"]
             };
             stackTitle.Children.Add(labelTitle);
@@ -344,6 +343,83 @@ namespace LantaVel.Forms.Views
             gridStockList.Children.Add(listViewStocks);
             frontLayer.Content = gridStockList;
             FrontLayer = frontLayer;
+        }
+
+        private CheckStocksPage CheckStocksName;
+        private Grid MainGrid;
+        private Entry ecProductCode;
+        private Entry ecProductBarcode;
+        private SfButton bFAB;
+        private Label lDimensions1HasImagesOrOnlyOne;
+        private Syncfusion.SfCarousel.XForms.SfCarousel colorsCarousel;
+        private ScrollView scrollDimensions1;
+        private SfChipGroup chipsDimensions1;
+
+        /// <summary>Another store with units to sell: its name and the units.</summary>
+        private sealed class OtherStoreTemplateLoader
+        {
+            internal object[] parentValues;
+            internal CheckStocksPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var row = new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(32, 4, 16, 4) };
+                var store = new Label { HorizontalOptions = LayoutOptions.FillAndExpand };
+                store.SetBinding(Label.TextProperty, new Binding("Description"));
+                var tosell = new Label();
+                tosell.SetBinding(Label.TextProperty, new Binding("stock.tosell"));
+                row.Children.Add(store);
+                row.Children.Add(tosell);
+                return row;
+            }
+        }
+
+        /// <summary>A value of the second dimension: the units to sell and on hand here, and, opened by a tap, the other stores.</summary>
+        private sealed class StockTemplateLoader
+        {
+            internal object[] parentValues;
+            internal CheckStocksPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var stack = new StackLayout { Spacing = 0 };
+                var row = new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(16, 8) };
+                var size = new Label { HorizontalOptions = LayoutOptions.FillAndExpand };
+                size.SetBinding(Label.TextProperty, new Binding("Code"));
+                var tosell = new Label();
+                tosell.SetBinding(Label.TextProperty, new Binding("stock.tosell", stringFormat: global::LantaVel.Forms.Resources.AppResources.ToSell_));
+                var onhand = new Label();
+                onhand.SetBinding(Label.TextProperty, new Binding("stock.stock", stringFormat: global::LantaVel.Forms.Resources.AppResources.OnHand_));
+                var more = new Label { Text = "\uE5CF", Style = (Style)Application.Current.Resources["ICON"] };
+                more.SetBinding(VisualElement.IsVisibleProperty, new Binding("HasOtherStore"));
+                row.Children.Add(size);
+                row.Children.Add(tosell);
+                row.Children.Add(onhand);
+                row.Children.Add(more);
+                var others = new StackLayout { Spacing = 0 };
+                others.SetBinding(VisualElement.IsVisibleProperty, new Binding("ShowOther"));
+                others.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("OtherStore"));
+                BindableLayout.SetItemTemplate(others, (DataTemplate)root.Resources["otherStoreTemplate"]);
+                stack.Children.Add(row);
+                stack.Children.Add(others);
+                return stack;
+            }
+        }
+
+        /// <summary>A value of the first dimension shown by its image; a tap chooses it.</summary>
+        private sealed class ColorImageTemplateLoader
+        {
+            internal object[] parentValues;
+            internal CheckStocksPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var button = new SfButton { BackgroundColor = Color.Transparent };
+                button.SetBinding(SfButton.ImageSourceProperty, new Binding("Image"));
+                button.SetBinding(SfButton.TextProperty, new Binding("Description"));
+                button.Clicked += root.ColorImage_Clicked;
+                return button;
+            }
         }
     }
 }

@@ -1,8 +1,8 @@
 namespace LantaVel.Forms.Views
 {
     using Rg.Plugins.Popup.Pages;
-    using LantaVel.Forms.Models;
-    using LantaVel.Forms.ViewModels;
+    using global::LantaVel.Forms.Models;
+    using global::LantaVel.Forms.ViewModels;
     using Xamarin.Forms;
 
     public partial class DetailPopup : PopupPage

@@ -132,7 +132,7 @@ namespace LantaVel.Forms.Views
         {
             if (ViewModel.Current != null)
             {
-                switch (Setup.barcode_mandatory)
+                switch (LantaVel.Setup.barcode_mandatory)
                 {
                     // Mode 0 never prompts; any other value than 0, 1 or 2 ignores the press.
                     case 0:

@@ -21,6 +21,7 @@ namespace LantaVel.Forms.Views
         {
             ViewModel = viewModel;
             InitializeComponent();
+            ExtraInfo.ItemTemplate = CreateExtraInfoTemplate();
             BindingContext = ViewModel;
 
                         var tapGestureFadeout = new TapGestureRecognizer();

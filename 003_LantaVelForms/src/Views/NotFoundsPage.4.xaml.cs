@@ -1,29 +1,21 @@
-using FFImageLoading.Transformations;
 using Forms9Patch;
 using Newtonsoft.Json;
 using Plugin.SimpleAudioPlayer;
 using Rg.Plugins.Popup.Services;
-using Syncfusion.SfListView.XForms;
 using Syncfusion.SfPullToRefresh.XForms;
 using System.Threading.Tasks;
-using Syvatec.Forms.Essentials;
-using Syvatec.Forms.External.Microelectron;
 using Syvatec.Forms.Resources;
 using Syvatec.Forms.Services;
 using Syvatec.Forms.ViewModels;
 using LantaVel.Forms.Models;
-using LantaVel.Forms.Pages;
 using LantaVel.Forms.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using cs = LantaVel.Forms.Resources.Constants.Strings;
-using exi = Syvatec.Forms.Resources.ExternalIcons;
 
 
 namespace LantaVel.Forms.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotFoundsPage : ContentPage, ICanCancelClosePage, IPageHasViewModel, IFABPage
     {
         /// <summary>Dodanie FAB przycisku skanowanie na ConectentPage.</summary>

@@ -136,6 +136,7 @@ namespace LantaVel.Forms.Views {
             ListView.SetBinding(SfListView.SwipeOffsetProperty, new Binding("SwipeWidthAction"));
             ListView.ItemTemplate = detailTemplate;
             ListView.ItemTapped += ListView_ItemTapped;
+            pullToRefresh.Refreshing += PullToRefresh_Refreshing;
             pullToRefresh.SetValue(SfPullToRefresh.PullableContentProperty, ListView);
             MainGrid.Children.Add(pullToRefresh);
 
@@ -150,6 +151,51 @@ namespace LantaVel.Forms.Views {
 
             rootGrid.Children.Add(MainGrid);
             Content = rootGrid;
+        }
+
+        private Grid MainGrid;
+        private SfPullToRefresh pullToRefresh;
+        private SfListView ListView;
+        private SfButton FAB;
+
+        /// <summary>One product of the not-found list: its image, brand, description, colour and size.</summary>
+        private sealed class DetailTemplateLoader
+        {
+            internal object[] parentValues;
+            internal NotFoundsPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var grid = new Grid { HeightRequest = 104d, ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(100d) }, new ColumnDefinition { Width = GridLength.Star } } };
+                grid.SetDynamicResource(BackgroundColorProperty, "Surface");
+                var noImage = new Label { Text = "\uE3B3", Style = root.FindStyle("ICON"), HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+                noImage.SetBinding(IsVisibleProperty, new Binding("noimage"));
+                grid.Children.Add(noImage);
+                var image = new Image { Aspect = Aspect.AspectFit };
+                image.SetBinding(Image.SourceProperty, new Binding("image"));
+                grid.Children.Add(image);
+                var details = new StackLayout { Spacing = 0d };
+                Grid.SetColumn(details, 1);
+                foreach (var path in new[] { "overline", "title", "subtitle", "size" })
+                {
+                    var label = new Label();
+                    label.SetBinding(Label.TextProperty, new Binding(path));
+                    if (path == "size")
+                        label.SetBinding(IsVisibleProperty, new Binding("size_isvisible"));
+                    details.Children.Add(label);
+                }
+                grid.Children.Add(details);
+                return grid;
+            }
+        }
+
+        /// <summary>The swipe action of a row: the delete button that opens the product to remove it from the list.</summary>
+        private sealed class RightSwipeTemplateLoader
+        {
+            internal object[] parentValues;
+            internal NotFoundsPage root;
+
+            internal object LoadDataTemplate() => root.CreateDeleteTemplate().CreateContent();
         }
     }
 }

@@ -1,17 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Rg.Plugins.Popup.Extensions;
 using Syncfusion.ListView.XForms;
 using Syvatec.Forms;
 using Syvatec.Forms.Services;
 using Syvatec.Forms.ViewModels;
-using LantaVel.Forms.Enumerations;
-using LantaVel.Forms.Events;
-using LantaVel.Forms.Extensions;
 using LantaVel.Forms.Models;
 using LantaVel.Forms.ViewModels;
-using LantaVel.Forms.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

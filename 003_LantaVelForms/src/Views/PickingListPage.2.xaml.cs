@@ -8,11 +8,16 @@ namespace LantaVel.Forms.Views
 {
 	public partial class PickingListPage : Xamarin.Forms.ContentPage, ICanCancelClosePage, IPageHasViewModel, IFABPage
 	{
-		public PickingListViewModel ViewModel { get; set; }
 
 		/// <summary>
 		/// Event-handler signature; sender and args are ignored.
 		/// </summary>
+		private sealed partial class cm
+		{
+			internal object[] parentValues;
+			internal PickingListPage root;
+		}
+
 		private void NichtMehrVerschenken(object s, EventArgs e)
 		{
 			// ViewModel must be assigned before this fires, or this line throws

@@ -1,4 +1,3 @@
-using FFImageLoading.Transformations;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.ListView.XForms;
@@ -44,6 +43,8 @@ namespace LantaVel.Forms.Views
 		{
 			obj = new object();
 			InitializeComponent();
+			ListView.ItemTemplate = new DataTemplate(() => new cm { parentValues = new object[] { this }, root = this }.LoadDataTemplate());
+			ListView.RightSwipeTemplate = ActionTemplate;
 			BindingContext = ViewModel = new PickingListViewModel(this, master, pl);
 			detailPopup = new DetailPopup(ViewModel);
 
@@ -149,7 +150,7 @@ namespace LantaVel.Forms.Views
 
 					// The lock on the list is released before the page is hidden, on every path
 					// that closes.
-					SyvatecService.UnLock(ViewModel.Root.pickinglist);
+					Services.SyvatecService.UnLock(ViewModel.Root.pickinglist);
 
 					Syvatec.Forms.Syvatec.InvokeOnMainThread(async () =>
 					{
@@ -185,7 +186,7 @@ namespace LantaVel.Forms.Views
 					{
 						BackButtonPressed = true;
 
-						SyvatecService.UnLock(ViewModel.Root.pickinglist);
+						Services.SyvatecService.UnLock(ViewModel.Root.pickinglist);
 
 						Syvatec.Forms.Syvatec.InvokeOnMainThread(async () =>
 						{

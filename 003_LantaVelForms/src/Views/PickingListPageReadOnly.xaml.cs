@@ -5,14 +5,9 @@ using LantaVel.Forms.ViewModels;
 using Forms9Patch;
 using Syvatec.Forms;
 using Syvatec.Forms.ViewModels;
-using Syvatec.Forms.Controls;
 using Syncfusion.XForms.Backdrop;
 using FFImageLoading.Forms;
 using Xamarin.Essentials;
-using LantaVel.Forms.Helpers;
-using Syvatec.Forms.Pages;
-using Syvatec.Controls.Refractions;
-using FFImageLoading.Transformations;
 using Syncfusion.ListView.XForms;
 
 namespace LantaVel.Forms.Views
@@ -76,6 +71,15 @@ namespace LantaVel.Forms.Views
             // identical.
             ComboBox_Extrainfo.DropDownHeaderTemplate = mytemplate;
             ComboBox_Extrainfo.HeaderTemplate = mytemplate;
+        }
+
+        public async System.Threading.Tasks.Task OnAppeared() => IsEnabled = true;
+
+        public void StartUpdating() => Content.Opacity = 0;
+
+        public async void EndUpdating()
+        {
+            await Content.FadeTo(1, 200, Easing.Linear);
            
 
         }

@@ -7,6 +7,35 @@ namespace LantaVel.Forms.Views
 {
     public partial class PickingListPageReadOnlyRitiro : ContentPage, IPageHasViewModel, ICanCancelClosePage
     {
+        public ViewModels.PickingListViewModel ViewModel { get; }
+        bool closing;
+
+        /// <summary>A list waiting for its customer: its lines, read only, and the confirmation of the collection.</summary>
+        public PickingListPageReadOnlyRitiro(Models.jsonPickinglistmaster master, Models.jsonPickinglist pl)
+        {
+            InitializeComponent();
+            ExtraInfo.ItemTemplate = new DataTemplate(() => new cx.cy().LoadDataTemplate());
+            BindingContext = ViewModel = new ViewModels.PickingListViewModel(this, master, pl);
+        }
+
+        void ListView_ItemTapped(object sender, ItemTappedEventArgs e) => ViewModel.Current = e.Item as Models.jsonPickinglistdetail;
+
+        public async System.Threading.Tasks.Task<bool> CheckIfClose()
+        {
+            if (closing)
+                return true;
+            closing = true;
+            await Services.SyvatecService.UnLock(ViewModel.Root.pickinglist);
+            await Syvatec.Forms.Syvatec.Hide();
+            return false;
+        }
+
+        public async System.Threading.Tasks.Task OnAppeared() => IsEnabled = true;
+
+        public void StartUpdating() => Content.Opacity = 0;
+
+        public async void EndUpdating() => await Content.FadeTo(1, 200, Easing.Linear);
+
         private sealed partial class cx
         {
             internal sealed partial class cy

@@ -3,12 +3,10 @@ namespace LantaVel.Forms.Views
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-    using LantaVel.Forms.Libraries;
-    using LantaVel.Forms.Models;
-    using LantaVel.Forms.Controls;
-    using LantaVel.Forms.Services;
-    using LantaVel.Forms.ViewModels;
-    using LantaVel.Forms.Views;
+    using global::LantaVel.Forms.Models;
+    using global::LantaVel.Forms.Services;
+    using global::LantaVel.Forms.ViewModels;
+    using global::LantaVel.Forms.Views;
     using Syvatec.Forms.ViewModels;
     using Syvatec.Forms.Services;
     public partial class PickingListPageSaveTracking : ContentPage, Syvatec.Forms.ViewModels.IPageHasViewModel, Syvatec.Forms.Services.ICanCancelClosePage, Syvatec.Forms.ViewModels.IFABPage

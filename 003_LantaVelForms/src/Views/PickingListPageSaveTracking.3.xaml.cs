@@ -26,9 +26,22 @@ namespace LantaVel.Forms.Views
 		#endregion
 
 		#region -------------------------------------------------------- PUBLIC MEMBERS
+		public async System.Threading.Tasks.Task<bool> CheckIfClose() => true;
+
+		public void ShowFAB(bool visible, bool internal_set = true) { }
+
+		public async System.Threading.Tasks.Task OnAppeared() => IsEnabled = true;
+
+		public void StartUpdating() => Content.Opacity = 0;
+
+		public async void EndUpdating() => await Content.FadeTo(1, 200, Easing.Linear);
 		#endregion
 
 		#region -------------------------------------------------------- CONSTRUCT
+		public PickingListPageSaveTracking()
+		{
+			InitializeComponent();
+		}
 		#endregion
 
 		#region -------------------------------------------------------- INITIALIZERS

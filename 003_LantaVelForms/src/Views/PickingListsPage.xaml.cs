@@ -4,6 +4,67 @@ namespace LantaVel.Forms.Views
 {
     public partial class PickingListsPage : global::Xamarin.Forms.ContentPage, global::Syvatec.Forms.ViewModels.IPageHasViewModel, global::Syvatec.Forms.ViewModels.IFABPage
     {
+        public ViewModels.PickingListsViewModel ViewModel { get; }
+        bool busy;
+
+        public PickingListsPage()
+        {
+            InitializeComponent();
+            BindingContext = ViewModel = new ViewModels.PickingListsViewModel(this);
+            ListView.ItemTemplate = new RowTemplateSelector();
+            FilterPicker.ItemsSource = Models.jsonPickinglistmaster.PickingListStatus;
+            MessagingCenter.Subscribe<object>(Syvatec.Forms.Services.SyvatecService.MessageHub, "NewPL", sender => ViewModel.Refresh());
+        }
+
+        /// <summary>Tabs 0 and 2 show a list's destination, tab 1 (waiting for the customer) its customer.</summary>
+        sealed class RowTemplateSelector : DataTemplateSelector
+        {
+            readonly DataTemplate toDo = new DataTemplate(() => new ec().LoadDataTemplate());
+            readonly DataTemplate customer = new DataTemplate(() => new ed().LoadDataTemplate());
+
+            protected override DataTemplate OnSelectTemplate(object item, BindableObject container) =>
+                (item as Models.jsonPickinglistmaster)?.tab == 1 ? customer : toDo;
+        }
+
+        public SearchBoxVisibility GetSearchBoxVisibility() => SearchBox.SearchBoxVisibility;
+
+        /// <summary>The setup or the lists changed: show LantaVel.PickingListItems again.</summary>
+        public void EngageSetup() => Syvatec.Forms.Syvatec.InvokeOnMainThread(ViewModel.Refresh);
+
+        /// <summary>The search typed on the home page: shown in this tab's search box and applied.</summary>
+        public async void SetSearch(string search)
+        {
+            ViewModel.Search = search?.ToLower() ?? string.Empty;
+            SearchBox.SearchBoxVisibility = string.IsNullOrEmpty(search) ? SearchBoxVisibility.Hidden : SearchBoxVisibility.Expanded;
+            ViewModel.Refresh();
+            await Shell.Current.GoToAsync("//main/pickinglists");
+        }
+
+        void FilterPicker_SelectedIndexChanged(object sender, System.EventArgs e)
+        {
+            ViewModel.Filter = FilterPicker.SelectedItem as string ?? string.Empty;
+            ViewModel.Refresh();
+        }
+
+        /// <summary>Locks the list for this device, loads it and opens it for picking.</summary>
+        async void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            if (busy || !(e.Item is Models.jsonPickinglistmaster master))
+                return;
+            busy = true;
+            if (await Services.SyvatecService.Lock(master.pickinglist))
+                await Services.SyvatecService.GetPickingList(master.pickinglist, async pl =>
+                    await Navigation.PushAsync(master.tab == 1 ? (Page)new PickingListPageReadOnlyRitiro(master, pl) : new PickingListPage(master, pl)));
+            busy = false;
+        }
+
+        public void ShowFAB(bool visible, bool internal_set = true) { }
+
+        public async System.Threading.Tasks.Task OnAppeared() => ViewModel.Refresh();
+
+        public void StartUpdating() => MainGrid.Opacity = 0;
+
+        public async void EndUpdating() => await MainGrid.FadeTo(1, 200, Easing.Linear);
     }
 }
 namespace LantaVel.Forms.Views

@@ -1,0 +1,28 @@
+using System.Collections.ObjectModel;
+using Syvatec.Forms.Services.WebSocket.Objects;
+using Xamarin.Forms;
+
+namespace LantaVel.Forms.Views
+{
+    public class CallMeRequestViewModel : Syvatec.Forms.ViewModels.BaseViewModel
+    {
+        public ObservableCollection<jsonWsCallme> ItemsSource { get; } = new ObservableCollection<jsonWsCallme>();
+    }
+
+    /// <summary>The help calls of the store that nobody has taken yet.</summary>
+    public class CallMeRequestPage : ContentPage
+    {
+        public CallMeRequestViewModel ViewModel { get; } = new CallMeRequestViewModel();
+
+        public CallMeRequestPage()
+        {
+            Title = Forms.Resources.AppResources.CallMe;
+            var list = new ListView { ItemTemplate = new DataTemplate(typeof(TextCell)) };
+            list.ItemTemplate.SetBinding(TextCell.TextProperty, "callme.reference");
+            list.ItemTemplate.SetBinding(TextCell.DetailProperty, "callme.user");
+            list.SetBinding(ListView.ItemsSourceProperty, nameof(ViewModel.ItemsSource));
+            Content = list;
+            BindingContext = ViewModel;
+        }
+    }
+}
