@@ -167,7 +167,21 @@ namespace Xamarin.Forms.Platform.Android
 
         protected virtual void OnRestart() => application?.SendResume();
 
-        protected void LoadApplication(Application app) => application = app;
+        /// <summary>Like the platform, it shows the application's main page: the page appears, the one it replaces disappears.</summary>
+        protected void LoadApplication(Application app)
+        {
+            application = app;
+            var shown = app.MainPage;
+            shown?.SendAppearing();
+            app.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName != nameof(Application.MainPage) || app.MainPage == shown)
+                    return;
+                shown?.SendDisappearing();
+                shown = app.MainPage;
+                shown?.SendAppearing();
+            };
+        }
 
         /// <summary>Launches an activity as Android does, on the main thread: OnCreate, OnStart, OnResume.</summary>
         public static Task<T> Launch<T>() where T : FormsAppCompatActivity, new()

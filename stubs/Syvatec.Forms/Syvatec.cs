@@ -8,6 +8,7 @@ using Plugin.SimpleAudioPlayer;
 using Syvatec.Forms.Services;
 using Syvatec.Forms.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace Syvatec.Forms
 {
@@ -34,6 +35,27 @@ namespace Syvatec.Forms
         public string LogoImagePath { get; set; }
     }
 
+    /// <summary>The phone's reader: a code read (Read) is the message "Barcode" on the message hub; Scan opens the reader for it.</summary>
+    public class BarcodeReaderService : IBarcodeReaderService
+    {
+        public static bool Open { get; private set; }
+
+        public void Scan() => Open = true;
+
+        public static void Read(string code)
+        {
+            Open = false;
+            Syvatec.InvokeOnMainThread(() => MessagingCenter.Send(SyvatecService.MessageHub, "Barcode", code));
+        }
+    }
+
+    public class SoftKeyboard : ISoftKeyboard
+    {
+        public static bool Shown { get; set; }
+
+        public void Hide() => Shown = false;
+    }
+
     public static class Syvatec
     {
         public enum NetworkAccessEnum { Disconnected, Connected }
@@ -55,6 +77,8 @@ namespace Syvatec.Forms
         public static void Init(IDisplay app, Action[] moduleInits)
         {
             display = app;
+            DependencyService.Register<BarcodeReaderService>();
+            DependencyService.Register<SoftKeyboard>();
             Resources.Theme.Apply(App.Resources);
             foreach (var init in moduleInits)
                 init();
@@ -71,7 +95,7 @@ namespace Syvatec.Forms
         public static bool ModuleIsVisible(string module) => modules.Contains(module);
 
         public static void AddMenuItem(Flyout flyout, FlyoutMenuItemsEnum item) =>
-            flyout.AddMenuItem(item.ToString(), item == FlyoutMenuItemsEnum.User ? (Func<Task>)(() => SyvatecService.Logout()) : () => DisplayAlert(item.ToString()));
+            flyout.AddMenuItem(item.ToString(), () => DisplayAlert(item == FlyoutMenuItemsEnum.User ? SyvatecService.UserInfo?.usercode ?? "-" : item.ToString()));
 
         public static async Task OnStart()
         {
@@ -98,17 +122,20 @@ namespace Syvatec.Forms
         public static Task<bool> DisplayAlert(string message, string accept, string cancel) =>
             DisplayAlert(Name, message, accept, cancel);
 
-        public static async Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
+        /// <summary>Raised on Xamarin.Forms' own alert channel, which the platform answers.</summary>
+        public static Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
         {
-            if (accept == null)
-            {
-                await AlertPage.DisplayAlert(title, message, cancel);
-                return false;
-            }
-            return await AlertPage.DisplayAlert(title, message, accept, cancel);
+            var args = new AlertArguments(title, message, accept, cancel);
+            MessagingCenter.Send(AlertPage, Page.AlertSignalName, args);
+            return args.Result.Task;
         }
 
-        public static Task<string> DisplayPromptAsync(string title, string message) => AlertPage.DisplayPromptAsync(title, message);
+        public static Task<string> DisplayPromptAsync(string title, string message)
+        {
+            var args = new PromptArguments(title, message);
+            MessagingCenter.Send(AlertPage, Page.PromptSignalName, args);
+            return args.Result.Task;
+        }
 
         /// <summary>Closes the page on top of the shell's navigation stack.</summary>
         public static async Task Hide()

@@ -11,13 +11,14 @@ namespace LantaVel.Tests
     public class StartTests
     {
         [Fact]
-        public async Task LaunchShowsTheShellWithHomeAndTheModuleTabs()
+        public async Task LaunchShowsTheShellWithItsTabsAndAsksToSignIn()
         {
             var activity = await FormsAppCompatActivity.Launch<MainActivity>();
             var routes = await MainLooper.InvokeAsync(async () =>
             {
                 await Task.Delay(100);
                 var shell = Assert.IsType<Flyout>(Application.Current.MainPage);
+                Assert.IsType<LoginPopupPage>(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last());
                 return Flyout.TabBars.Items.Select(i => i.Route).ToArray();
             });
             Assert.Same(activity, MainActivity.Current);

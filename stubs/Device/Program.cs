@@ -1,0 +1,69 @@
+// Stand-in for the phone: launches MainActivity as Android would, prints the current page as text and takes
+// typed commands. A renderer stand-in, plain: "help" lists the commands.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using LantaVel.Droid;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+static class Program
+{
+    static AlertArguments alert;
+    static PromptArguments prompt;
+
+    static async Task Main()
+    {
+        MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Program), Page.AlertSignalName, (p, a) => alert = a);
+        MessagingCenter.Subscribe<Page, PromptArguments>(typeof(Program), Page.PromptSignalName, (p, a) => prompt = a);
+        var activity = await FormsAppCompatActivity.Launch<MainActivity>();
+        while (true)
+        {
+            await Task.Delay(300);
+            Console.WriteLine(await MainLooper.InvokeAsync(async () => Screen.Print(alert, prompt)));
+            Console.Write("> ");
+            var line = Console.ReadLine();
+            if (line == null || line == "quit")
+                return;
+            var (verb, rest) = Split(line.Trim());
+            if (verb == "sleep") { await activity.Sleep(); continue; }
+            if (verb == "resume") { await activity.Wake(); continue; }
+            var said = await MainLooper.InvokeAsync(async () => Command(verb, rest));
+            if (said != null)
+                Console.WriteLine(said);
+        }
+    }
+
+    static (string, string) Split(string line)
+    {
+        var i = line.IndexOf(' ');
+        return i < 0 ? (line, "") : (line.Substring(0, i), line.Substring(i + 1).Trim());
+    }
+
+    static string Command(string verb, string rest)
+    {
+        switch (verb)
+        {
+            case "tap": return Screen.Tap(rest) ? null : "nothing to tap: " + rest;
+            case "type":
+                var (name, text) = Split(rest);
+                return Screen.Type(name, text) ? null : "no entry named " + name;
+            case "scan": Syvatec.Forms.BarcodeReaderService.Read(rest); return null;
+            case "swipe":
+                var (row, offset) = Split(rest);
+                return Screen.Swipe(row, double.TryParse(offset, out var o) ? o : 500) ? null : "no row " + row;
+            case "alert":
+                if (prompt != null) { var p = prompt; prompt = null; p.SetResult(rest.Length == 0 ? null : rest); return null; }
+                if (alert != null) { var a = alert; alert = null; a.SetResult(rest == a.Accept || rest == "yes"); return null; }
+                return "no alert";
+            case "back": Screen.Back(); return null;
+            case "menu": return Screen.Menu(rest) ? null : "no menu entry " + rest;
+            case "go": Shell.Current.GoToAsync("//main/" + rest); return null;
+            default: return "commands: tap TEXT|NAME, type NAME TEXT, scan CODE, swipe ROW [OFFSET], alert ANSWER, back, menu ENTRY, go TAB, sleep, resume, quit";
+        }
+    }
+}

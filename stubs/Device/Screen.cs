@@ -1,0 +1,188 @@
+// The device's screen as text: what the top page holds, and the finger that taps, types and swipes on it.
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Rg.Plugins.Popup.Services;
+using Syncfusion.ListView.XForms;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+static class Screen
+{
+    /// <summary>The page the user sees: the top popup, else the top modal page, else the shell's current page.</summary>
+    static Page Top =>
+        (Page)PopupNavigation.Instance.PopupStack.LastOrDefault()
+        ?? Application.Current.MainPage?.Navigation.ModalStack.LastOrDefault()
+        ?? (Application.Current.MainPage as Shell)?.CurrentPage
+        ?? Application.Current.MainPage;
+
+    static IEnumerable<Element> Walk(Element e)
+    {
+        yield return e;
+        IEnumerable<Element> children = ((IElementController)e).LogicalChildren;
+        if (e is SfListView list && list.SwipeView != null)
+            children = children.Append(list.SwipeView);
+        foreach (var child in children)
+            foreach (var d in Walk(child))
+                yield return d;
+    }
+
+    static bool Shown(Element e) => !(e is VisualElement v) || (v.IsVisible && (v.Parent == null || Shown(v.Parent)));
+
+    static string Text(Element e) => e switch
+    {
+        Label l => l.FormattedText?.ToString() ?? l.Text,
+        Button b => b.Text,
+        RadioButton r => r.Content?.ToString(),
+        _ => null,
+    };
+
+    /// <summary>One row's texts, in order.</summary>
+    static string Row(View row) => string.Join(" | ", Walk(row).Where(Shown).Select(Text).Where(t => !string.IsNullOrWhiteSpace(t)));
+
+    static IEnumerable<(object item, View view)> Rows(ListView list)
+    {
+        var groups = list.IsGroupingEnabled ? list.ItemsSource?.Cast<IEnumerable>() : new[] { list.ItemsSource };
+        foreach (var group in groups ?? Enumerable.Empty<IEnumerable>())
+            foreach (var item in group ?? new object[0])
+            {
+                var template = list.ItemTemplate is DataTemplateSelector s ? s.SelectTemplate(item, list) : list.ItemTemplate;
+                var cell = template?.CreateContent() as Cell ?? new TextCell { Text = item?.ToString() };
+                cell.BindingContext = item;
+                yield return (item, cell is ViewCell vc ? vc.View : new Label { Text = (cell as TextCell)?.Text + " " + (cell as TextCell)?.Detail });
+            }
+    }
+
+    public static string Print(AlertArguments alert, PromptArguments prompt)
+    {
+        var shell = Application.Current.MainPage as Shell;
+        var top = Top;
+        var s = new StringBuilder();
+        s.AppendLine("==== " + (shell != null ? $"{shell.CurrentState?.Location} [{string.Join(" ", shell.FlyoutHeader)}]" : top?.GetType().Name));
+        if (shell != null)
+            s.AppendLine("tabs: " + string.Join("  ", Syvatec.Forms.Views.Flyout.TabBars.Items.Select((t, i) => t.Title + (Syvatec.Forms.Views.ShellBadge.Badges.TryGetValue(i, out var b) && b != "" ? $"({b})" : ""))));
+        if (shell != null)
+            s.AppendLine("menu: " + string.Join(", ", shell.Items.Where(i => !(i is TabBar)).Select(i => i.Title)));
+        s.AppendLine($"page: {top?.GetType().Name} {top?.Title}");
+        foreach (var e in Walk(top).Where(Shown))
+        {
+            var name = string.IsNullOrEmpty(e.StyleId) || e.StyleId == e.GetType().Name ? "" : e.StyleId + ": ";
+            switch (e)
+            {
+                case Entry entry: s.AppendLine($"  {name}[{entry.Text ?? entry.Placeholder}]"); break;
+                case Picker picker: s.AppendLine($"  {name}<{picker.SelectedItem}> of {string.Join(", ", picker.Items)}"); break;
+                case ListView list:
+                    foreach (var (item, view) in Rows(list))
+                        s.AppendLine("  - " + Row(view));
+                    break;
+                case SfListView _: break;
+                default:
+                    var text = Text(e);
+                    if (!string.IsNullOrWhiteSpace(text) && !(e.Parent is StackLayout sl && sl.Parent is SfListView))
+                        s.AppendLine("  " + name + (e is Button || e is RadioButton ? $"[{text}]" : text));
+                    if (e.Parent is ScrollView sv && sv.Parent is SfListView)
+                        foreach (var row in ((StackLayout)e).Children)
+                            s.AppendLine("  - " + Row(row));
+                    break;
+            }
+        }
+        if (prompt != null)
+            s.AppendLine($"PROMPT {prompt.Title}: {prompt.Message}  (alert TEXT)");
+        if (alert != null)
+            s.AppendLine($"ALERT {alert.Title}: {alert.Message}  [{alert.Accept}] [{alert.Cancel}]  (alert ANSWER)");
+        var toasts = Android.Widget.Toast.Shown;
+        if (toasts.Count > 0)
+            s.AppendLine("toast: " + toasts.Last());
+        return s.ToString();
+    }
+
+    static Element Find(string what) => Walk(Top).Where(Shown).FirstOrDefault(e => e.StyleId == what || Text(e) == what);
+
+    public static bool Tap(string what)
+    {
+        foreach (var list in Walk(Top).Where(Shown).OfType<SfListView>())
+            foreach (var item in list.Items)
+                if (list.ItemTemplate?.CreateContent() is View v && (v.BindingContext = item) != null && Row(v).Contains(what))
+                {
+                    list.Tap(item);
+                    return true;
+                }
+        foreach (var list in Walk(Top).Where(Shown).OfType<ListView>())
+            foreach (var (item, view) in Rows(list))
+                if (Row(view).Contains(what))
+                {
+                    list.SelectedItem = item;
+                    list.GetType().GetMethod("SendItemTapped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.Invoke(list, new object[] { item, 0 });
+                    return true;
+                }
+        for (var e = Find(what); e != null; e = e.Parent)
+        {
+            switch (e)
+            {
+                case Button b: ((IButtonController)b).SendClicked(); return true;
+                case RadioButton r: r.IsChecked = true; return true;
+                case View v when v.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+                    foreach (var t in v.GestureRecognizers.OfType<TapGestureRecognizer>())
+                        t.SendTapped(v);
+                    return true;
+            }
+        }
+        return false;
+    }
+
+    public static bool Type(string name, string text)
+    {
+        if (Find(name) is Entry entry)
+        {
+            entry.Text = text;
+            entry.SendCompleted();
+            return true;
+        }
+        if (Find(name) is Picker picker)
+        {
+            picker.SelectedItem = picker.ItemsSource?.Cast<object>().FirstOrDefault(i => i.ToString() == text);
+            return true;
+        }
+        return false;
+    }
+
+    public static bool Swipe(string what, double offset)
+    {
+        foreach (var list in Walk(Top).Where(Shown).OfType<SfListView>())
+            foreach (var item in list.Items)
+                if (list.ItemTemplate?.CreateContent() is View v && (v.BindingContext = item) != null && Row(v).Contains(what))
+                {
+                    list.Swipe(item, offset < 0 ? Syncfusion.ListView.XForms.SwipeDirection.Left : Syncfusion.ListView.XForms.SwipeDirection.Right, System.Math.Abs(offset));
+                    return true;
+                }
+        return false;
+    }
+
+    /// <summary>The back button: a page that can cancel its closing is asked first.</summary>
+    public static async void Back()
+    {
+        var top = Top;
+        if (PopupNavigation.Instance.PopupStack.Count > 0)
+        {
+            await PopupNavigation.Instance.PopAsync();
+            return;
+        }
+        if (top is Syvatec.Forms.Services.ICanCancelClosePage page && !await page.CheckIfClose())
+            return;
+        if (Shell.Current?.Navigation.NavigationStack.Count > 1)
+            await Shell.Current.Navigation.PopAsync();
+    }
+
+    public static bool Menu(string text)
+    {
+        var item = (Application.Current.MainPage as Shell)?.Items.OfType<ShellItem>().FirstOrDefault(i => i.Title == text);
+        if (item == null)
+            return false;
+        if (item.GetType().GetProperty("MenuItem", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.GetValue(item) is MenuItem menu)
+            menu.Command?.Execute(null);
+        else
+            Shell.Current.CurrentItem = item;
+        return true;
+    }
+}
