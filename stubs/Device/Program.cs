@@ -21,6 +21,8 @@ static class Program
         MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Program), Page.AlertSignalName, (p, a) => alert = a);
         MessagingCenter.Subscribe<Page, PromptArguments>(typeof(Program), Page.PromptSignalName, (p, a) => prompt = a);
         var activity = await FormsAppCompatActivity.Launch<MainActivity>();
+        Console.WriteLine(await MainLooper.InvokeAsync(async () => Screen.Print(alert, prompt)));
+        await Task.Delay(500);
         while (true)
         {
             await Task.Delay(300);
@@ -56,14 +58,17 @@ static class Program
             case "swipe":
                 var (row, offset) = Split(rest);
                 return Screen.Swipe(row, double.TryParse(offset, out var o) ? o : 500) ? null : "no row " + row;
-            case "alert":
-                if (prompt != null) { var p = prompt; prompt = null; p.SetResult(rest.Length == 0 ? null : rest); return null; }
-                if (alert != null) { var a = alert; alert = null; a.SetResult(rest == a.Accept || rest == "yes"); return null; }
+            case "yes":
+            case "no":
+            case "answer":
+                if (prompt != null) { var p = prompt; prompt = null; p.SetResult(verb == "answer" ? rest : null); return null; }
+                if (alert != null) { var a = alert; alert = null; a.SetResult(verb == "yes" || (verb == "answer" && rest == a.Accept)); return null; }
                 return "no alert";
+            case "refresh": return Screen.Refresh() ? null : "nothing to refresh";
             case "back": Screen.Back(); return null;
             case "menu": return Screen.Menu(rest) ? null : "no menu entry " + rest;
-            case "go": Shell.Current.GoToAsync("//main/" + rest); return null;
-            default: return "commands: tap TEXT|NAME, type NAME TEXT, scan CODE, swipe ROW [OFFSET], alert ANSWER, back, menu ENTRY, go TAB, sleep, resume, quit";
+            case "tab": Shell.Current.GoToAsync("//main/" + rest); return null;
+            default: return "commands: tap TEXT|NAME, type NAME TEXT, scan CODE, swipe ROW [OFFSET], refresh, yes, no, answer TEXT, back, menu ENTRY, tab ROUTE, sleep, resume, quit";
         }
     }
 }

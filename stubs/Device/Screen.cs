@@ -65,6 +65,8 @@ static class Screen
         if (shell != null)
             s.AppendLine("menu: " + string.Join(", ", shell.Items.Where(i => !(i is TabBar)).Select(i => i.Title)));
         s.AppendLine($"page: {top?.GetType().Name} {top?.Title}");
+        if (top is ContentPage content && content.Content is StackLayout splash && splash.Children.OfType<ActivityIndicator>().Any())
+            s.AppendLine("  (loading)");
         foreach (var e in Walk(top).Where(Shown))
         {
             var name = string.IsNullOrEmpty(e.StyleId) || e.StyleId == e.GetType().Name ? "" : e.StyleId + ": ";
@@ -73,8 +75,14 @@ static class Screen
                 case Entry entry: s.AppendLine($"  {name}[{entry.Text ?? entry.Placeholder}]"); break;
                 case Picker picker: s.AppendLine($"  {name}<{picker.SelectedItem}> of {string.Join(", ", picker.Items)}"); break;
                 case ListView list:
+                    object group = null;
                     foreach (var (item, view) in Rows(list))
+                    {
+                        var key = list.IsGroupingEnabled ? list.ItemsSource.Cast<IEnumerable>().First(g => g.Cast<object>().Contains(item)) : null;
+                        if (key != group && (group = key) is System.Linq.IGrouping<string, object> || key?.GetType().GetProperty("Key") != null)
+                            s.AppendLine("  # " + key.GetType().GetProperty("Key").GetValue(key));
                         s.AppendLine("  - " + Row(view));
+                    }
                     break;
                 case SfListView _: break;
                 default:
@@ -88,9 +96,9 @@ static class Screen
             }
         }
         if (prompt != null)
-            s.AppendLine($"PROMPT {prompt.Title}: {prompt.Message}  (alert TEXT)");
+            s.AppendLine($"PROMPT {prompt.Title}: {prompt.Message}  (answer TEXT)");
         if (alert != null)
-            s.AppendLine($"ALERT {alert.Title}: {alert.Message}  [{alert.Accept}] [{alert.Cancel}]  (alert ANSWER)");
+            s.AppendLine($"ALERT {alert.Title}: {alert.Message}  [{alert.Accept}] [{alert.Cancel}]  (yes, no)");
         var toasts = Android.Widget.Toast.Shown;
         if (toasts.Count > 0)
             s.AppendLine("toast: " + toasts.Last());
@@ -159,19 +167,24 @@ static class Screen
         return false;
     }
 
-    /// <summary>The back button: a page that can cancel its closing is asked first.</summary>
+    /// <summary>The back button: a popup closes, else the shell handles it.</summary>
     public static async void Back()
     {
-        var top = Top;
         if (PopupNavigation.Instance.PopupStack.Count > 0)
-        {
             await PopupNavigation.Instance.PopAsync();
-            return;
-        }
-        if (top is Syvatec.Forms.Services.ICanCancelClosePage page && !await page.CheckIfClose())
-            return;
-        if (Shell.Current?.Navigation.NavigationStack.Count > 1)
-            await Shell.Current.Navigation.PopAsync();
+        else
+            Application.Current.MainPage.SendBackButtonPressed();
+    }
+
+    /// <summary>A pull on the visible list.</summary>
+    public static bool Refresh()
+    {
+        var e = Walk(Top).Where(Shown).FirstOrDefault(x => x is Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh || x is ListView l && l.IsPullToRefreshEnabled);
+        if (e is Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh pull)
+            pull.Pull();
+        else if (e is ListView list)
+            list.BeginRefresh();
+        return e != null;
     }
 
     public static bool Menu(string text)

@@ -40,7 +40,7 @@ namespace Syvatec.Forms.Models
         public void Dispose() => (data as IDisposable)?.Dispose();
     }
 
-    public class DynamicObject : JObject { }
+    public class DynamicObject : System.Collections.Generic.Dictionary<string, JToken> { }
 
     public class jsonProcessView { public DynamicObject[] records { get; set; } }
 

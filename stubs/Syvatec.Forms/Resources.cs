@@ -33,6 +33,7 @@ namespace Syvatec.Forms.Resources
         public static string User => "User";
         public static string Password => "Password";
         public static string Login => "Login";
+        public static string UserAndPasswordAreNeeded => "User and password are needed.";
     }
 
     /// <summary>The vendor theme: adds its colours and styles to the application's resources.</summary>

@@ -62,6 +62,7 @@ namespace Syvatec.Forms.Services
     {
         static readonly HttpClient http = new HttpClient();
 
+        /// <summary>One call to the server; the offline bar is orange while it runs, then green, or red when the server cannot be reached.</summary>
         static async Task<string> Send(Connection connection, HttpMethod method, string path, string body)
         {
             var request = new HttpRequestMessage(method, connection.BaseUrl + path);
@@ -69,9 +70,27 @@ namespace Syvatec.Forms.Services
                 request.Headers.TryAddWithoutValidation("Authorization", connection.AuthToken);
             if (body != null)
                 request.Content = new StringContent(body, Encoding.UTF8, "application/json");
-            using (var response = await http.SendAsync(request))
-                return await response.Content.ReadAsStringAsync();
+            SetStatus(Color.Orange);
+            try
+            {
+                using (var response = await http.SendAsync(request))
+                {
+                    var text = await response.Content.ReadAsStringAsync();
+                    Forms.Syvatec.IsConnected = Forms.Syvatec.NetworkAccessEnum.Connected;
+                    SetStatus(Color.Green);
+                    return text;
+                }
+            }
+            catch (HttpRequestException)
+            {
+                Forms.Syvatec.IsConnected = Forms.Syvatec.NetworkAccessEnum.Disconnected;
+                SetStatus(Color.Red);
+                throw;
+            }
         }
+
+        static void SetStatus(Color color) =>
+            Forms.Syvatec.InvokeOnMainThread(() => MessagingCenter.Send(SyvatecService.MessageHub, "RefreshOfflineStatus", color));
 
         public Task MakeRequest<TRoot, TData>(Connection connection, string command, object headers, Func<TRoot, Task> success, Action<Exception> error)
             where TRoot : jsonRootobject, new() => MakeRequest<TRoot, TData>(connection, command, headers, success, error, null);

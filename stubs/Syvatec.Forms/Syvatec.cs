@@ -83,6 +83,7 @@ namespace Syvatec.Forms
             foreach (var init in moduleInits)
                 init();
             display.ShowSplash();
+            Device.StartTimer(TimeSpan.FromMilliseconds(500), () => { display.StartShell(); return false; });
         }
 
         public static void RegisterModule(string name, Func<Task> afterLogin = null)
@@ -92,16 +93,26 @@ namespace Syvatec.Forms
                 afterLoading.Add(afterLogin);
         }
 
-        public static bool ModuleIsVisible(string module) => modules.Contains(module);
+        /// <summary>A module registered and named in the app's "VisibleModules" setting (comma separated).</summary>
+        public static bool ModuleIsVisible(string module) =>
+            modules.Contains(module) && Xamarin.Essentials.Preferences.Get("VisibleModules", "").Split(',').Contains(module);
 
+        /// <summary>The framework's entries: a plain page of what it holds (the signed-in user, or the pushed messages of each kind).</summary>
         public static void AddMenuItem(Flyout flyout, FlyoutMenuItemsEnum item) =>
-            flyout.AddMenuItem(item.ToString(), () => DisplayAlert(item == FlyoutMenuItemsEnum.User ? SyvatecService.UserInfo?.usercode ?? "-" : item.ToString()));
+            flyout.AddMenuItem(item.ToString(), () => Shell.Current.Navigation.PushAsync(new ContentPage
+            {
+                Title = item.ToString(),
+                Content = new ListView
+                {
+                    ItemsSource = item == FlyoutMenuItemsEnum.User
+                        ? new[] { SyvatecService.UserInfo?.usercode, SyvatecService.Connection.StoreCode, SyvatecService.Connection.SyvatecHost }
+                        : SyvatecService.WebSocketService.Received
+                            .Where(m => m.Key == (item == FlyoutMenuItemsEnum.Notifications ? "pickinglistupdate" : "callme"))
+                            .Select(m => m.Value).ToArray(),
+                },
+            }));
 
-        public static async Task OnStart()
-        {
-            display.StartShell();
-            await SyvatecService.DefaultCalls(SyvatecService.Connection, true);
-        }
+        public static async Task OnStart() => await SyvatecService.DefaultCalls(SyvatecService.Connection, true);
 
         public static async Task OnSleep() => SyvatecService.WebSocketService.Stop();
 
@@ -137,11 +148,15 @@ namespace Syvatec.Forms
             return args.Result.Task;
         }
 
-        /// <summary>Closes the page on top of the shell's navigation stack.</summary>
+        /// <summary>Closes the popup or the page on top; on a tab's root page it goes back home.</summary>
         public static async Task Hide()
         {
-            if (Shell.Current?.Navigation.NavigationStack.Count > 1)
+            if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+            else if (Shell.Current?.Navigation.NavigationStack.Count > 1)
                 await Shell.Current.Navigation.PopAsync();
+            else
+                await Shell.Current.GoToAsync("//main/home");
         }
     }
 }

@@ -38,6 +38,35 @@ namespace Syvatec.Forms.Views
 
         public void SetLed(int index, LedTypeEnum state) => Leds[index] = state;
 
+        /// <summary>A page reached: it updates from its view model, and its button shows if it has one.</summary>
+        protected override async void OnNavigated(ShellNavigatedEventArgs args)
+        {
+            base.OnNavigated(args);
+            var page = CurrentPage;
+            if (page is ViewModels.IPageHasViewModel p)
+            {
+                p.StartUpdating();
+                await p.OnAppeared();
+                p.EndUpdating();
+            }
+            (page as ViewModels.IFABPage)?.ShowFAB(true, false);
+        }
+
+        /// <summary>Back: a page that can refuse to close is asked first.</summary>
+        protected override bool OnBackButtonPressed()
+        {
+            if (!(CurrentPage is ICanCancelClosePage page))
+                return base.OnBackButtonPressed();
+            InvokeOnClose(page);
+            return true;
+        }
+
+        async void InvokeOnClose(ICanCancelClosePage page)
+        {
+            if (await page.CheckIfClose() && Navigation.NavigationStack.Count > 1)
+                await Navigation.PopAsync();
+        }
+
         public void Refresh() => FlyoutHeader = string.Join(" ", Leds);
     }
 
@@ -82,6 +111,11 @@ namespace Syvatec.Forms.Views
 
         async Task Login()
         {
+            if (string.IsNullOrEmpty(user.Text) || string.IsNullOrEmpty(password.Text))
+            {
+                await Syvatec.DisplayAlert(Forms.Resources.AppResources.UserAndPasswordAreNeeded);
+                return;
+            }
             var error = await SyvatecService.Login(user.Text, password.Text);
             if (error != null)
             {

@@ -32,6 +32,9 @@ namespace Syvatec.Forms.Services.WebSocket
 
         public int PollingTime { get; set; } = 5000;
 
+        /// <summary>Every message received, with its method.</summary>
+        public List<KeyValuePair<string, string>> Received { get; } = new List<KeyValuePair<string, string>>();
+
         public void Register(Func<Task<WebSocketRegisterClass>> factory) => factories.Add(factory);
 
         public void Start()
@@ -65,7 +68,10 @@ namespace Syvatec.Forms.Services.WebSocket
                 {
                     if (r.success && r.data is JArray messages)
                         foreach (var m in messages)
+                        {
+                            SyvatecService.WebSocketService.Received.Add(new KeyValuePair<string, string>(registration.MessageMethod, m.ToString(Newtonsoft.Json.Formatting.None)));
                             registration.Engage(payloads.TryGetValue(registration.MessageMethod, out var type) ? m.ToObject(type) : m);
+                        }
                 }, e => { });
         }
     }

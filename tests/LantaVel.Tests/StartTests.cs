@@ -3,27 +3,28 @@ using System.Threading.Tasks;
 using LantaVel.Droid;
 using Syvatec.Forms.Views;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace LantaVel.Tests
 {
+    [Collection("app")]
     public class StartTests
     {
+        readonly AppFixture app;
+        public StartTests(AppFixture app) => this.app = app;
+
         [Fact]
-        public async Task LaunchShowsTheShellWithItsTabsAndAsksToSignIn()
+        public async Task LaunchShowsTheShellWithItsTabsAndMenu()
         {
-            var activity = await FormsAppCompatActivity.Launch<MainActivity>();
-            var routes = await MainLooper.InvokeAsync(async () =>
+            var (routes, menu) = await app.Run(async () =>
             {
-                await Task.Delay(100);
                 var shell = Assert.IsType<Flyout>(Application.Current.MainPage);
-                Assert.IsType<LoginPopupPage>(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last());
-                return Flyout.TabBars.Items.Select(i => i.Route).ToArray();
+                return (Flyout.TabBars.Items.Select(i => i.Route).ToArray(), shell.Items.Where(i => !(i is TabBar)).Select(i => i.Title).ToArray());
             });
-            Assert.Same(activity, MainActivity.Current);
+            Assert.Same(app.Activity, MainActivity.Current);
             Assert.True(MainActivity.AppIsOpen);
             Assert.Equal(new[] { "home", "pickinglists", "checkstocks", "notfounds" }, routes);
+            Assert.Equal(new[] { "Settings", "Help", "About", "Notifications", "Messages", "Logout", "User" }, menu);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace LantaVel.Forms.Views
             try
             {
                 var records = await Services.SyvatecService.GetRA_AppSetup(Syvatec.Forms.Services.SyvatecService.Connection);
-                setups.ItemsSource = records.Select(r => r.Value<string>("name")).ToList();
+                setups.ItemsSource = records.Select(r => (string)r["name"]).ToList();
                 setups.SelectedItem = LantaVel.RASetup;
             }
             catch (System.Exception e)

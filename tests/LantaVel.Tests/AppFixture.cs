@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using LantaVel.Droid;
+using LantaVel.Server;
+using Rg.Plugins.Popup.Services;
+using Syvatec.Forms.Views;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace LantaVel.Tests
+{
+    /// <summary>The server stand-in on a free loopback port over a copy of its data, and the app started through MainActivity as the device starts it.</summary>
+    public sealed class AppFixture : IAsyncLifetime
+    {
+        public StoreServer Server { get; private set; }
+        public MainActivity Activity { get; private set; }
+        public string LastAlert { get; private set; }
+
+        public async Task InitializeAsync()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lantavel-tests-" + Guid.NewGuid().ToString("N"))).FullName;
+            Environment.SetEnvironmentVariable("LANTAVEL_DATA", folder);
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "store.json"), Path.Combine(folder, "store.json"));
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Server = new StoreServer(Path.Combine(folder, "store.json"), port);
+            Server.Start();
+            Preferences.Set("SyvatecHost", "127.0.0.1:" + port);
+            Preferences.Set("RASetup", "STORE");
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => { LastAlert = a.Message; a.SetResult(false); });
+            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (p, a) => a.SetResult(Answer));
+            Activity = await FormsAppCompatActivity.Launch<MainActivity>();
+            await Until(() => Application.Current.MainPage is Flyout && PopupNavigation.Instance.PopupStack.Any());
+        }
+
+        public Task DisposeAsync()
+        {
+            Server.Dispose();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>What the next prompt is answered with.</summary>
+        public string Answer { get; set; }
+
+        public void ClearAlert() => LastAlert = null;
+
+        public Task<T> Run<T>(Func<Task<T>> work) => MainLooper.InvokeAsync(work);
+
+        public Task Run(Func<Task> work) => MainLooper.InvokeAsync(work);
+
+        public Task Run(Action work) => MainLooper.InvokeAsync(work);
+
+        /// <summary>Waits, up to five seconds, for the main thread to see a condition hold.</summary>
+        public async Task Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 100; i++)
+            {
+                if (await MainLooper.InvokeAsync(async () => condition()))
+                    return;
+                await Task.Delay(50);
+            }
+            throw new TimeoutException("the app never got there");
+        }
+
+        public static T Find<T>(Element root, string name) where T : Element =>
+            Walk(root).OfType<T>().FirstOrDefault(e => e.StyleId == name || name == null);
+
+        static System.Collections.Generic.IEnumerable<Element> Walk(Element e) =>
+            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Walk));
+
+        /// <summary>Signs in through the login popup, as a user does.</summary>
+        public async Task SignIn(string user = "anna", string password = "anna1")
+        {
+            if (Syvatec.Forms.Services.SyvatecService.UserInfo?.usercode == user.ToUpper())
+                return;
+            if (Syvatec.Forms.Services.SyvatecService.UserInfo != null)
+                await Run(() => Syvatec.Forms.Services.SyvatecService.Logout());
+            await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is LoginPopupPage);
+            await Run(() =>
+            {
+                var popup = PopupNavigation.Instance.PopupStack.Last();
+                Find<Entry>(popup, "User").Text = user;
+                Find<Entry>(popup, "Password").Text = password;
+                ((IButtonController)Find<Button>(popup, "Login")).SendClicked();
+            });
+            await Until(() => Forms.LantaVel.PickingListItems.Count > 0 && !PopupNavigation.Instance.PopupStack.Any());
+        }
+    }
+
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<AppFixture> { }
+}
