@@ -22,6 +22,7 @@ namespace LantaVel.Droid
             DependencyService.Register<TextMeterService>();
             DependencyService.Register<ThemeChangerService>();
             DependencyService.Register<WakeUpService>();
+            DependencyService.Register<AndroidNotificationManager>();
             LoadApplication(new App());
         }
 

@@ -131,7 +131,7 @@ namespace Android.Provider
         public static class Secure
         {
             public static int GetInt(Content.ContentResolver resolver, string name, int fallback) => fallback;
-            public static string GetString(Content.ContentResolver resolver, string name) => Xamarin.Essentials.Preferences.Get("DeviceId", System.Environment.MachineName);
+            public static string GetString(Content.ContentResolver resolver, string name) => Xamarin.Essentials.Preferences.Get(name, "device-1");
         }
 
         public static class Global
@@ -238,5 +238,37 @@ namespace AndroidX.Core.Content
     {
         public static Android.Net.Uri GetUriForFile(Android.Content.Context context, string authority, Java.IO.File file) =>
             Android.Net.Uri.Parse(new System.Uri(file.AbsolutePath).AbsoluteUri);
+    }
+}
+
+namespace Android.App
+{
+    public class Notification
+    {
+        public string Title { get; private set; }
+        public string Text { get; private set; }
+
+        public class Builder
+        {
+            readonly Notification notification = new Notification();
+            public Builder(Content.Context context, string channelId) { }
+            public Builder SetContentTitle(string title) { notification.Title = title; return this; }
+            public Builder SetContentText(string text) { notification.Text = text; return this; }
+            public Builder SetSmallIcon(int icon) => this;
+            public Builder SetAutoCancel(bool autoCancel) => this;
+            public Notification Build() => notification;
+        }
+    }
+
+    public class NotificationManager
+    {
+        static readonly NotificationManager manager = new NotificationManager();
+
+        /// <summary>The notifications posted, for the device to print.</summary>
+        public static List<Notification> Posted { get; } = new List<Notification>();
+
+        public static NotificationManager FromContext(Content.Context context) => manager;
+
+        public void Notify(int id, Notification notification) => Posted.Add(notification);
     }
 }

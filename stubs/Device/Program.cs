@@ -16,8 +16,11 @@ static class Program
     static AlertArguments alert;
     static PromptArguments prompt;
 
-    static async Task Main()
+    /// <summary>Arguments KEY=VALUE set the app's preferences first, such as android_id=device-2 for a second phone.</summary>
+    static async Task Main(string[] args)
     {
+        foreach (var arg in args.Where(a => a.Contains('=')))
+            Xamarin.Essentials.Preferences.Set(arg.Substring(0, arg.IndexOf('=')), arg.Substring(arg.IndexOf('=') + 1));
         MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Program), Page.AlertSignalName, (p, a) => alert = a);
         MessagingCenter.Subscribe<Page, PromptArguments>(typeof(Program), Page.PromptSignalName, (p, a) => prompt = a);
         var activity = await FormsAppCompatActivity.Launch<MainActivity>();

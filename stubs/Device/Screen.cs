@@ -8,7 +8,7 @@ using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
-static class Screen
+public static class Screen
 {
     /// <summary>The page the user sees: the top popup, else the top modal page, else the shell's current page.</summary>
     static Page Top =>
@@ -99,9 +99,14 @@ static class Screen
             s.AppendLine($"PROMPT {prompt.Title}: {prompt.Message}  (answer TEXT)");
         if (alert != null)
             s.AppendLine($"ALERT {alert.Title}: {alert.Message}  [{alert.Accept}] [{alert.Cancel}]  (yes, no)");
-        var toasts = Android.Widget.Toast.Shown;
-        if (toasts.Count > 0)
-            s.AppendLine("toast: " + toasts.Last());
+        foreach (var toast in Android.Widget.Toast.Shown)
+            s.AppendLine("toast: " + toast);
+        Android.Widget.Toast.Shown.Clear();
+        foreach (var notification in Android.App.NotificationManager.Posted)
+            s.AppendLine($"notification: {notification.Title}: {notification.Text}");
+        Android.App.NotificationManager.Posted.Clear();
+        if (Plugin.SimpleAudioPlayer.SimpleAudioPlayer.LastPlayed is string sound)
+{ s.AppendLine("sound: " + sound); Plugin.SimpleAudioPlayer.SimpleAudioPlayer.LastPlayed = null; }
         return s.ToString();
     }
 
@@ -120,8 +125,7 @@ static class Screen
             foreach (var (item, view) in Rows(list))
                 if (Row(view).Contains(what))
                 {
-                    list.SelectedItem = item;
-                    list.GetType().GetMethod("SendItemTapped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.Invoke(list, new object[] { item, 0 });
+                    Tap(list, item);
                     return true;
                 }
         for (var e = Find(what); e != null; e = e.Parent)
@@ -137,6 +141,19 @@ static class Screen
             }
         }
         return false;
+    }
+
+    /// <summary>A tap on a row of a Xamarin.Forms list, by its group and its place in it.</summary>
+    public static void Tap(ListView list, object item)
+    {
+        if (!list.IsGroupingEnabled)
+        {
+            list.NotifyRowTapped(list.ItemsSource.Cast<object>().ToList().IndexOf(item), null);
+            return;
+        }
+        var groups = list.ItemsSource.Cast<IEnumerable>().ToList();
+        var group = groups.FindIndex(g => g.Cast<object>().Contains(item));
+        list.NotifyRowTapped(group, groups[group].Cast<object>().ToList().IndexOf(item), null);
     }
 
     public static bool Type(string name, string text)

@@ -9,7 +9,7 @@ namespace Plugin.SimpleAudioPlayer
         public SimpleAudioPlayer(string name) => Name = name;
 
         public string Name { get; }
-        public static string LastPlayed { get; private set; }
+        public static string LastPlayed { get; set; }
 
         public void Play() => LastPlayed = Name;
     }

@@ -77,6 +77,14 @@ namespace LantaVel.Tests
         static System.Collections.Generic.IEnumerable<Element> Walk(Element e) =>
             new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Walk));
 
+        /// <summary>A tap on a row of a grouped list, as the platform reports it.</summary>
+        public static void TapRow(ListView list, object item)
+        {
+            var groups = list.ItemsSource.Cast<System.Collections.IEnumerable>().ToList();
+            var group = groups.FindIndex(g => g.Cast<object>().Contains(item));
+            list.NotifyRowTapped(group, groups[group].Cast<object>().ToList().IndexOf(item), null);
+        }
+
         /// <summary>Signs in through the login popup, as a user does.</summary>
         public async Task SignIn(string user = "anna", string password = "anna1")
         {
@@ -87,6 +95,7 @@ namespace LantaVel.Tests
             await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is LoginPopupPage);
             await Run(() =>
             {
+                Forms.LantaVel.PickingListItems.Clear();
                 var popup = PopupNavigation.Instance.PopupStack.Last();
                 Find<Entry>(popup, "User").Text = user;
                 Find<Entry>(popup, "Password").Text = password;

@@ -353,6 +353,10 @@ namespace LantaVel.Forms.Services
                                                                             {
                                                                                 if (!success_result.success)
                                                                                 {
+                                                                                    // The server's reason for the refusal is shown, as the other calls show theirs.
+                                                                                    var message = success_result.error?.message;
+                                                                                    if (!String.IsNullOrEmpty(message))
+                                                                                        Syvatec.Forms.Syvatec.InvokeOnMainThread(async () => await Syvatec.Forms.Syvatec.DisplayAlert(Xamarin.Essentials.AppInfo.Name, message, null, Syvatec.Forms.Resources.AppResources.Done));
                                                                                     result = false;
                                                                                     return;
                                                                                 }

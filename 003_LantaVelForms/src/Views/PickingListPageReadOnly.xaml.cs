@@ -73,6 +73,13 @@ namespace LantaVel.Forms.Views
             ComboBox_Extrainfo.HeaderTemplate = mytemplate;
         }
 
+        /// <summary>Back leaves the list to the other devices.</summary>
+        protected override bool OnBackButtonPressed()
+        {
+            Services.SyvatecService.UnLock((BindingContext as PickingListViewModel)?.Root.pickinglist);
+            return base.OnBackButtonPressed();
+        }
+
         public async System.Threading.Tasks.Task OnAppeared() => IsEnabled = true;
 
         public void StartUpdating() => Content.Opacity = 0;

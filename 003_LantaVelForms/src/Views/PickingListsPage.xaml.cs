@@ -1,3 +1,4 @@
+using System.Linq;
 using LantaVel.Forms;
 using Xamarin.Forms;
 namespace LantaVel.Forms.Views
@@ -12,8 +13,9 @@ namespace LantaVel.Forms.Views
             InitializeComponent();
             BindingContext = ViewModel = new ViewModels.PickingListsViewModel(this);
             ListView.ItemTemplate = new RowTemplateSelector();
-            FilterPicker.ItemsSource = Models.jsonPickinglistmaster.PickingListStatus;
-            MessagingCenter.Subscribe<object>(Syvatec.Forms.Services.SyvatecService.MessageHub, "NewPL", sender => ViewModel.Refresh());
+            SetFilters();
+            ViewModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(ViewModel.TabSelected)) SetFilters(); };
+            MessagingCenter.Subscribe<object>(Syvatec.Forms.Services.SyvatecService.MessageHub, "NewPL", sender => EngageSetup());
         }
 
         /// <summary>Tabs 0 and 2 show a list's destination, tab 1 (waiting for the customer) its customer.</summary>
@@ -29,7 +31,11 @@ namespace LantaVel.Forms.Views
         public SearchBoxVisibility GetSearchBoxVisibility() => SearchBox.SearchBoxVisibility;
 
         /// <summary>The setup or the lists changed: show LantaVel.PickingListItems again.</summary>
-        public void EngageSetup() => Syvatec.Forms.Syvatec.InvokeOnMainThread(ViewModel.Refresh);
+        public void EngageSetup() => Syvatec.Forms.Syvatec.InvokeOnMainThread(() =>
+        {
+            ViewModel.Refresh();
+            SetFilters();
+        });
 
         /// <summary>The search typed on the home page: shown in this tab's search box and applied.</summary>
         public async void SetSearch(string search)
@@ -40,22 +46,45 @@ namespace LantaVel.Forms.Views
             await Shell.Current.GoToAsync("//main/pickinglists");
         }
 
+        /// <summary>Tab 0 filters by the overlines of its lists, the other tabs by status; the empty choice shows all.</summary>
+        void SetFilters()
+        {
+            var chosen = ViewModel.Filter;
+            FilterPicker.ItemsSource = new[] { string.Empty }.Concat(ViewModel.TabSelected == 0
+                ? LantaVel.PickingListItems.Where(i => i.tab == 0).Select(i => i.overline).Distinct()
+                : Models.jsonPickinglistmaster.PickingListStatus).ToList();
+            FilterPicker.SelectedItem = FilterPicker.ItemsSource.Contains(chosen) ? chosen : null;
+        }
+
         void FilterPicker_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             ViewModel.Filter = FilterPicker.SelectedItem as string ?? string.Empty;
             ViewModel.Refresh();
         }
 
-        /// <summary>Locks the list for this device, loads it and opens it for picking.</summary>
+        /// <summary>Locks the list for this device, loads it and opens the page that fits it.</summary>
         async void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             if (busy || !(e.Item is Models.jsonPickinglistmaster master))
                 return;
             busy = true;
             if (await Services.SyvatecService.Lock(master.pickinglist))
-                await Services.SyvatecService.GetPickingList(master.pickinglist, async pl =>
-                    await Navigation.PushAsync(master.tab == 1 ? (Page)new PickingListPageReadOnlyRitiro(master, pl) : new PickingListPage(master, pl)));
+                await Services.SyvatecService.GetPickingList(master.pickinglist, async pl => await Navigation.PushAsync(PageFor(master, pl)));
             busy = false;
+        }
+
+        /// <summary>Associated lists open the global page; tab 0 is picked, tab 1 waits for the customer, the rest is read only.</summary>
+        static Page PageFor(Models.jsonPickinglistmaster master, Models.jsonPickinglist pl)
+        {
+            if (pl.products == null)
+                return new GlobalPickingListPage(master, pl);
+            if (master.tab == 0)
+                return new PickingListPage(master, pl);
+            if (master.tab == 1)
+                return new PickingListPageReadOnlyRitiro(master, pl);
+            var page = new PickingListPageReadOnly();
+            page.BindingContext = new ViewModels.PickingListViewModel(page, master, pl);
+            return page;
         }
 
         public void ShowFAB(bool visible, bool internal_set = true) { }
