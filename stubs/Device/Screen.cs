@@ -28,6 +28,17 @@ public static class Screen
                 yield return d;
     }
 
+    /// <summary>What the screen shows in order; a list's rows are printed by the list.</summary>
+    static IEnumerable<Element> Visible(Element e)
+    {
+        yield return e;
+        if (e is SfListView || e is ListView || !Shown(e))
+            yield break;
+        foreach (var child in ((IElementController)e).LogicalChildren)
+            foreach (var d in Visible(child))
+                yield return d;
+    }
+
     static bool Shown(Element e) => !(e is VisualElement v) || (v.IsVisible && (v.Parent == null || Shown(v.Parent)));
 
     static string Text(Element e) => e switch
@@ -67,7 +78,7 @@ public static class Screen
         s.AppendLine($"page: {top?.GetType().Name} {top?.Title}");
         if (top is ContentPage content && content.Content is StackLayout splash && splash.Children.OfType<ActivityIndicator>().Any())
             s.AppendLine("  (loading)");
-        foreach (var e in Walk(top).Where(Shown))
+        foreach (var e in Visible(top).Where(Shown))
         {
             var name = string.IsNullOrEmpty(e.StyleId) || e.StyleId == e.GetType().Name ? "" : e.StyleId + ": ";
             switch (e)
@@ -84,14 +95,14 @@ public static class Screen
                         s.AppendLine("  - " + Row(view));
                     }
                     break;
-                case SfListView _: break;
+                case SfListView list:
+                    foreach (var row in Walk(list).OfType<StackLayout>().First().Children)
+                        s.AppendLine("  - " + Row(row) + (row.BindingContext == list.SwipedItem && list.SwipeView != null ? $"  << {Row(list.SwipeView)}" : ""));
+                    break;
                 default:
                     var text = Text(e);
-                    if (!string.IsNullOrWhiteSpace(text) && !(e.Parent is StackLayout sl && sl.Parent is SfListView))
+                    if (!string.IsNullOrWhiteSpace(text))
                         s.AppendLine("  " + name + (e is Button || e is RadioButton ? $"[{text}]" : text));
-                    if (e.Parent is ScrollView sv && sv.Parent is SfListView)
-                        foreach (var row in ((StackLayout)e).Children)
-                            s.AppendLine("  - " + Row(row));
                     break;
             }
         }

@@ -160,7 +160,9 @@ namespace LantaVel.Server
                     Change(pl, 5, session);
                     return Ok(null);
                 case "OmniCommerce_GiftCardQuery":
-                    var card = data["giftcards"].FirstOrDefault(g => (string)g["code"] == Arg("barcode"));
+                    pl = List(Arg("pl"));
+                    var card = data["giftcards"].FirstOrDefault(g => (string)g["code"] == Arg("barcode")
+                        && pl?["lines"].Any(l => (string)l["product"] == (string)g["product"]) == true);
                     if (card == null)
                         return Fail($"Gift card {Arg("barcode")} not valid");
                     return Ok(new JObject { { "barcode", Product((string)card["product"])["barcodes"][0]["code"] } });

@@ -148,11 +148,13 @@ namespace Syvatec.Forms
             return args.Result.Task;
         }
 
-        /// <summary>Closes the popup or the page on top; on a tab's root page it goes back home.</summary>
+        /// <summary>Closes the popup or the page on top, once a page that can refuse has agreed; on a tab's root page it goes back home.</summary>
         public static async Task Hide()
         {
             if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
                 await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+            else if (Shell.Current?.CurrentPage is ICanCancelClosePage page && !await page.CheckIfClose())
+                return;
             else if (Shell.Current?.Navigation.NavigationStack.Count > 1)
                 await Shell.Current.Navigation.PopAsync();
             else

@@ -52,19 +52,13 @@ namespace Syvatec.Forms.Views
             (page as ViewModels.IFABPage)?.ShowFAB(true, false);
         }
 
-        /// <summary>Back: a page that can refuse to close is asked first.</summary>
+        /// <summary>Back: a page that can refuse to close is asked first (see Syvatec.Hide).</summary>
         protected override bool OnBackButtonPressed()
         {
-            if (!(CurrentPage is ICanCancelClosePage page))
+            if (!(CurrentPage is ICanCancelClosePage))
                 return base.OnBackButtonPressed();
-            InvokeOnClose(page);
+            _ = Syvatec.Hide();
             return true;
-        }
-
-        async void InvokeOnClose(ICanCancelClosePage page)
-        {
-            if (await page.CheckIfClose() && Navigation.NavigationStack.Count > 1)
-                await Navigation.PopAsync();
         }
 
         public void Refresh() => FlyoutHeader = string.Join(" ", Leds);

@@ -74,6 +74,8 @@ namespace LantaVel.Tests
         public static T Find<T>(Element root, string name) where T : Element =>
             Walk(root).OfType<T>().FirstOrDefault(e => e.StyleId == name || name == null);
 
+        public static System.Collections.Generic.IEnumerable<T> All<T>(Element root) => Walk(root).OfType<T>();
+
         static System.Collections.Generic.IEnumerable<Element> Walk(Element e) =>
             new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Walk));
 
@@ -83,6 +85,40 @@ namespace LantaVel.Tests
             var groups = list.ItemsSource.Cast<System.Collections.IEnumerable>().ToList();
             var group = groups.FindIndex(g => g.Cast<object>().Contains(item));
             list.NotifyRowTapped(group, groups[group].Cast<object>().ToList().IndexOf(item), null);
+        }
+
+        /// <summary>Opens a list from its tab of the picking lists, as a tap on its row does; null when nothing opens.</summary>
+        public async Task<Page> Open(string pickinglist, int tab)
+        {
+            var lists = Forms.LantaVel.PickingListsPage;
+            LastAlert = null;
+            await Run(() => Shell.Current.GoToAsync("//main/pickinglists"));
+            await Select(lists.ViewModel, tab);
+            await Run(() =>
+            {
+                lists.ViewModel.Filter = lists.ViewModel.Search = string.Empty;
+                lists.ViewModel.Refresh();
+                TapRow(Find<ListView>(lists, "ListView"), Forms.LantaVel.PickingListItems.Single(i => i.pickinglist == pickinglist));
+            });
+            try { await Until(() => Shell.Current.Navigation.NavigationStack.Count > 1 || LastAlert != null); }
+            catch (TimeoutException) { }
+            return await Run(async () => Shell.Current.Navigation.NavigationStack.Count > 1 ? Shell.Current.Navigation.NavigationStack.Last() : null);
+        }
+
+        /// <summary>Chooses a tab of the lists; the view model switches later on the main thread, so only a change is asked for.</summary>
+        public async Task Select(Forms.ViewModels.PickingListsViewModel vm, int tab)
+        {
+            await Until(() => !vm.IsBusy);
+            if (await Run(async () => vm.TabSelected != tab))
+                await Run(() => vm.TabSelected = tab);
+            await Until(() => vm.TabSelected == tab && !vm.IsBusy);
+        }
+
+        /// <summary>Back on the shell, and wait until the lists tab shows again.</summary>
+        public async Task Back()
+        {
+            await Run(() => Shell.Current.SendBackButtonPressed());
+            await Until(() => Shell.Current.Navigation.NavigationStack.Count == 1);
         }
 
         /// <summary>Signs in through the login popup, as a user does.</summary>

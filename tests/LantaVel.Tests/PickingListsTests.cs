@@ -20,8 +20,7 @@ namespace LantaVel.Tests
 
         async Task<string[][]> Show(int tab, string filter = "", string search = "")
         {
-            await app.Run(() => ViewModel.TabSelected = tab);
-            await app.Until(() => ViewModel.TabSelected == tab && !ViewModel.IsBusy);
+            await app.Select(ViewModel, tab);
             return await app.Run(async () =>
             {
                 ViewModel.Filter = filter;
@@ -70,19 +69,6 @@ namespace LantaVel.Tests
             Assert.Equal(new[] { "The customer asks for a gift wrap" }, Android.App.NotificationManager.Posted.Select(n => n.Text));
         }
 
-        async Task<Page> Open(string pickinglist)
-        {
-            await app.Run(() => Shell.Current.GoToAsync("//main/pickinglists"));
-            var before = await app.Run(async () => Shell.Current.Navigation.NavigationStack.Count);
-            await app.Run(() =>
-            {
-                var page = Forms.LantaVel.PickingListsPage;
-                AppFixture.TapRow(AppFixture.Find<ListView>(page, "ListView"), Forms.LantaVel.PickingListItems.Single(i => i.pickinglist == pickinglist));
-            });
-            await Task.Delay(300);
-            return await app.Run(async () => Shell.Current.Navigation.NavigationStack.Count > before ? Shell.Current.Navigation.NavigationStack.Last() : null);
-        }
-
         [Theory]
         [InlineData("PL001", 0, typeof(PickingListPage))]
         [InlineData("PL003", 0, typeof(GlobalPickingListPage))]
@@ -91,8 +77,7 @@ namespace LantaVel.Tests
         public async Task ARowOpensThePageThatFitsItsListLockedUntilBack(string pickinglist, int tab, System.Type pageType)
         {
             await app.SignIn();
-            await Show(tab);
-            var page = await Open(pickinglist);
+            var page = await app.Open(pickinglist, tab);
             Assert.IsType(pageType, page);
             var list = app.Server.Data["pickinglists"].Single(p => (string)p["pickinglist"] == pickinglist);
             Assert.Equal(Syvatec.Forms.Services.SyvatecService.DeviceId, (string)list["locked_by"]);
@@ -108,10 +93,9 @@ namespace LantaVel.Tests
             await Show(0);
             var list = app.Server.Data["pickinglists"].Single(p => (string)p["pickinglist"] == "PL002");
             list["locked_by"] = "device-2";
-            app.ClearAlert();
             try
             {
-                Assert.Null(await Open("PL002"));
+                Assert.Null(await app.Open("PL002", 0));
                 await app.Until(() => app.LastAlert != null);
                 Assert.Equal("The picking list P01002 is open on another device", app.LastAlert);
             }
