@@ -36,7 +36,7 @@ namespace LantaVel.Tests
             await app.SignIn();
             Assert.Equal(new[] { new[] { "Urgent", "PL001" }, new[] { "Today", "PL002" }, new[] { "This week", "PL003" } }, await Show(0));
             Assert.Equal(new[] { new[] { "B", "PL005" }, new[] { "R", "PL004" } }, await Show(1));
-            Assert.Equal(new[] { new[] { "HOME", "PL006" } }, await Show(2));
+            Assert.Equal(new[] { new[] { "HOME", "PL006" }, new[] { "HUB", "PL010" } }, await Show(2));
             Assert.Equal("3", ShellBadge.Badges[1]);
             await Show(0);
         }
@@ -73,7 +73,8 @@ namespace LantaVel.Tests
         [InlineData("PL001", 0, typeof(PickingListPage))]
         [InlineData("PL003", 0, typeof(GlobalPickingListPage))]
         [InlineData("PL004", 1, typeof(PickingListPageReadOnlyRitiro))]
-        [InlineData("PL006", 2, typeof(PickingListPageReadOnly))]
+        [InlineData("PL006", 2, typeof(PickingListPageSaveTracking))]
+        [InlineData("PL010", 2, typeof(PickingListPageReadOnly))]
         public async Task ARowOpensThePageThatFitsItsListLockedUntilBack(string pickinglist, int tab, System.Type pageType)
         {
             await app.SignIn();

@@ -36,7 +36,7 @@ namespace LantaVel.Tests
             await app.SignIn("marco", "marco1");
             var groups = await app.Run(async () => Forms.LantaVel.PickingListsPage.ViewModel.ItemsSource.Select(g => g.Key).ToArray());
             Assert.True(Service.CurrentUser.StoreOperator.IsSupervisor);
-            Assert.Equal(new[] { "PL001", "PL002", "PL003", "PL004", "PL005", "PL006" }, Forms.LantaVel.PickingListItems.Select(i => i.pickinglist).OrderBy(i => i));
+            Assert.Equal(new[] { "PL001", "PL002", "PL003", "PL004", "PL005", "PL006", "PL010" }, Forms.LantaVel.PickingListItems.Select(i => i.pickinglist).OrderBy(i => i));
             Assert.Equal(new[] { "Urgent", "Today", "This week" }, groups);
         }
 

@@ -20,13 +20,29 @@ namespace LantaVel.Forms.Views
 		#endregion
 
 		#region -------------------------------------------------------- PRIVATE MEMBERS
+		readonly object obj = new object();
+		string pickinglist;
+		System.Threading.Tasks.Task searching = System.Threading.Tasks.Task.CompletedTask;
+		bool closing;
 		#endregion
 
 		#region -------------------------------------------------------- PROTECTED / INTERNAL MEMBERS
 		#endregion
 
 		#region -------------------------------------------------------- PUBLIC MEMBERS
-		public async System.Threading.Tasks.Task<bool> CheckIfClose() => true;
+		/// <summary>Closing leaves the list to the other devices and stops reading barcodes here.</summary>
+		public async System.Threading.Tasks.Task<bool> CheckIfClose()
+		{
+			if (closing)
+				return true;
+			closing = true;
+			MessagingCenter.Unsubscribe<object, string>(obj, "Barcode");
+			await searching;
+			if (pickinglist != null)
+				await Services.SyvatecService.UnLock(pickinglist);
+			await Syvatec.Forms.Syvatec.Hide();
+			return false;
+		}
 
 		public void ShowFAB(bool visible, bool internal_set = true) { }
 
@@ -38,9 +54,18 @@ namespace LantaVel.Forms.Views
 		#endregion
 
 		#region -------------------------------------------------------- CONSTRUCT
-		public PickingListPageSaveTracking()
+		/// <summary>Saves a parcel's tracking number on the picking list of a document; key, when given, is that document.</summary>
+		public PickingListPageSaveTracking(string key = null)
 		{
 			InitializeComponent();
+			Products.ItemTemplate = new DataTemplate(() => new dl.dm { parentValues = new object[] { this }, root = this }.LoadDataTemplate());
+			MessagingCenter.Subscribe<object, string>(obj, "Barcode", async (sender, code) =>
+			{
+				(pickinglist == null ? DocumentNumber : TrackingNumber).Text = code;
+				await (pickinglist == null ? searching = Search(code) : Save(code));
+			});
+			DocumentNumber.Text = key;
+			searching = Search(key);
 		}
 		#endregion
 
@@ -48,6 +73,31 @@ namespace LantaVel.Forms.Views
 		#endregion
 
 		#region -------------------------------------------------------- METHODS
+		/// <summary>The document's picking list and its products; an unknown document leaves the page waiting for another.</summary>
+		async System.Threading.Tasks.Task Search(string key)
+		{
+			if (string.IsNullOrEmpty(key))
+				return;
+			var id = await Services.SyvatecService.SaveTracking(key);
+			if (id == null)
+				return;
+			pickinglist = id;
+			await Services.SyvatecService.GetPickingList(id, pl =>
+			{
+				Products.ItemsSource = pl.products;
+				Tracking.IsVisible = true;
+			});
+		}
+
+		/// <summary>The tracking barcode stored on the list: confirmed, then the page closes.</summary>
+		async System.Threading.Tasks.Task Save(string barcode)
+		{
+			if (string.IsNullOrEmpty(barcode) || await Services.SyvatecService.SaveTracking(DocumentNumber.Text, barcode) != "OK")
+				return;
+			await Syvatec.Forms.Syvatec.DisplayAlert(string.Format(Forms.Resources.AppResources.TrackingNumber_Saved, barcode));
+			await Syvatec.Forms.Syvatec.Hide();
+		}
+
 		static DataTemplate CreateExtraInfoTemplate()
 		{
 			// The factory runs once per row, so every row gets its own spans and label instead of
@@ -94,7 +144,53 @@ namespace LantaVel.Forms.Views
 		}
 		#endregion
 
+		private sealed partial class dl
+		{
+			internal sealed partial class dm
+			{
+				static BindingBase Bind<T>(System.Func<jsonPickinglistdetail, (T, bool)> get, System.Func<jsonPickinglistdetail, object> part, string name) =>
+					new Xamarin.Forms.Internals.TypedBinding<jsonPickinglistdetail, T>(get, null, new[] { System.Tuple.Create(part, name) });
+
+				static Xamarin.Forms.Label Text(System.Func<jsonPickinglistdetail, (string, bool)> get, System.Func<jsonPickinglistdetail, object> part, string name)
+				{
+					var label = new Xamarin.Forms.Label();
+					label.SetBinding(Xamarin.Forms.Label.TextProperty, Bind(get, part, name));
+					return label;
+				}
+
+				/// <summary>A product of the list: image, brand, description, colour, size, quantities, code, barcode and extra information.</summary>
+				internal object LoadDataTemplate()
+				{
+					var image = new Xamarin.Forms.Image { HeightRequest = 80, WidthRequest = 80 };
+					image.SetBinding(Xamarin.Forms.Image.SourceProperty, Bind(bbg, bbh, "image"));
+					var size = Text(bbs, bbu, "size");
+					size.SetBinding(IsVisibleProperty, Bind(bbq, bbr, "size_isvisible"));
+					var extraInfo = new ListView { ItemTemplate = CreateExtraInfoTemplate() };
+					extraInfo.SetBinding(ListView.ItemsSourceProperty, Bind(bda, bdb, "extrainfo_Items"));
+					extraInfo.SetBinding(IsVisibleProperty, Bind(bdc, bdd, "extrainfo_HasItems"));
+					extraInfo.SetBinding(HeightRequestProperty, Bind(bde, bdf, "extrainfo_Height"));
+					var details = new StackLayout
+					{
+						Spacing = 0,
+						HorizontalOptions = LayoutOptions.FillAndExpand,
+						Children = { Text(bbi, bbj, "overline"), Text(bbk, bbl, "title"), Text(bbo, bbp, "subtitle"), size,
+							Text(bcn, bcp, "productcode"), Text(bcy, bcz, "barcode"), extraInfo },
+					};
+					var row = new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(16, 8), Children = { image, details, Text(bby, bbz, "meta"), Text(bca, bcb, "meta2") } };
+					return new ViewCell { View = row };
+				}
+			}
+		}
+
 		#region -------------------------------------------------------- EVENTHANDLERS
+		async void DocumentNumber_Completed(object sender, System.EventArgs e)
+		{
+			pickinglist = null;
+			Tracking.IsVisible = false;
+			await (searching = Search(DocumentNumber.Text));
+		}
+
+		async void TrackingNumber_Completed(object sender, System.EventArgs e) => await Save(TrackingNumber.Text);
 		#endregion
 	}
 }

@@ -73,7 +73,8 @@ namespace LantaVel.Forms.Views
             busy = false;
         }
 
-        /// <summary>Associated lists open the global page; tab 0 is picked, tab 1 waits for the customer, the rest is read only.</summary>
+        /// <summary>Associated lists open the global page; tab 0 is picked, tab 1 waits for the customer; a home delivery
+        /// waiting in tab 2 gets its parcel's tracking number; the rest is read only.</summary>
         static Page PageFor(Models.jsonPickinglistmaster master, Models.jsonPickinglist pl)
         {
             if (pl.products == null)
@@ -82,6 +83,8 @@ namespace LantaVel.Forms.Views
                 return new PickingListPage(master, pl);
             if (master.tab == 1)
                 return new PickingListPageReadOnlyRitiro(master, pl);
+            if (master.deliverymethod == 2 && string.IsNullOrEmpty(master.destinationstore))
+                return new PickingListPageSaveTracking(master.ordercode);
             var page = new PickingListPageReadOnly();
             page.BindingContext = new ViewModels.PickingListViewModel(page, master, pl);
             return page;
