@@ -111,6 +111,18 @@ namespace Xamarin.Forms.Platform.Android
             protected override void DisableTimer() => timer?.Dispose();
         }
 
+        /// <summary>The app's own storage (image caches and the like): a folder of the app's data.</summary>
+        sealed class AppStorage : IIsolatedStorageFile
+        {
+            static string Full(string path) => Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, path);
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(File.Open(Full(path), mode, access));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(Full(path), mode, access, share));
+        }
+
         sealed class HeadlessPlatformServices : IPlatformServices
         {
             public bool IsInvokeRequired => !MainLooper.IsMainThread;
@@ -130,7 +142,7 @@ namespace Xamarin.Forms.Platform.Android
                 size switch { NamedSize.Micro => 10, NamedSize.Small => 12, NamedSize.Large => 22, NamedSize.Title => 24, _ => 14 };
             public Color GetNamedColor(string name) => Color.Default;
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Task.FromResult<Stream>(null);
-            public IIsolatedStorageFile GetUserStoreForApplication() => null;
+            public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage();
             public void OpenUriAction(Uri uri) { }
             public void StartTimer(TimeSpan interval, Func<bool> callback)
             {

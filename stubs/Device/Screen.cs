@@ -80,10 +80,11 @@ public static class Screen
             s.AppendLine("  (loading)");
         foreach (var e in Visible(top).Where(Shown))
         {
-            var name = string.IsNullOrEmpty(e.StyleId) || e.StyleId == e.GetType().Name ? "" : e.StyleId + ": ";
+            var name = Name(e) == null ? "" : Name(e) + ": ";
             switch (e)
             {
                 case Entry entry: s.AppendLine($"  {name}[{entry.Text ?? entry.Placeholder}]"); break;
+                case Syncfusion.XForms.TextInputLayout.SfTextInputLayout layout when layout.HasError: s.AppendLine($"  ! {layout.ErrorText}"); break;
                 case Picker picker: s.AppendLine($"  {name}<{picker.SelectedItem}> of {string.Join(", ", picker.Items)}"); break;
                 case ListView list:
                     object group = null;
@@ -121,7 +122,12 @@ public static class Screen
         return s.ToString();
     }
 
-    static Element Find(string what) => Walk(Top).Where(Shown).FirstOrDefault(e => e.StyleId == what || Text(e) == what);
+    /// <summary>An entry's name: its x:Name, else the hint of the input layout around it.</summary>
+    static string Name(Element e) =>
+        !string.IsNullOrEmpty(e.StyleId) && e.StyleId != e.GetType().Name ? e.StyleId
+        : e is Entry && e.Parent?.Parent is Syncfusion.XForms.TextInputLayout.SfTextInputLayout layout ? layout.Hint : null;
+
+    static Element Find(string what) => Walk(Top).Where(Shown).FirstOrDefault(e => Name(e) == what || Text(e) == what);
 
     public static bool Tap(string what)
     {

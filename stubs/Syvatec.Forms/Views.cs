@@ -38,11 +38,23 @@ namespace Syvatec.Forms.Views
 
         public void SetLed(int index, LedTypeEnum state) => Leds[index] = state;
 
-        /// <summary>A page reached: it updates from its view model, and its button shows if it has one.</summary>
-        protected override async void OnNavigated(ShellNavigatedEventArgs args)
+        Page reached;
+
+        protected override void OnPropertyChanged(string propertyName = null)
         {
-            base.OnNavigated(args);
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == nameof(CurrentState))
+                Reached();
+        }
+
+        /// <summary>A page reached (its content made, as a renderer makes it): it updates from its view model, and its button shows if it has one.</summary>
+        async void Reached()
+        {
+            (CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent();
             var page = CurrentPage;
+            if (page == null || page == reached)
+                return;
+            reached = page;
             if (page is ViewModels.IPageHasViewModel p)
             {
                 p.StartUpdating();
