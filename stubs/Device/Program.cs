@@ -71,7 +71,7 @@ static class Program
             case "back": Screen.Back(); return null;
             case "menu": return Screen.Menu(rest) ? null : "no menu entry " + rest;
             case "tab": Shell.Current.GoToAsync("//main/" + rest); return null;
-            default: return "commands: tap TEXT|NAME, type NAME TEXT, scan CODE, swipe ROW [OFFSET], refresh, yes, no, answer TEXT, back, menu ENTRY, tab ROUTE, sleep, resume, quit";
+            default: return "commands: tap TEXT|NAME|action, type NAME TEXT, scan CODE, swipe ROW [OFFSET], refresh, yes, no, answer TEXT, back, menu ENTRY, tab ROUTE, sleep, resume, quit";
         }
     }
 }

@@ -98,7 +98,7 @@ public static class Screen
                     break;
                 case SfListView list:
                     foreach (var row in Walk(list).OfType<StackLayout>().First().Children)
-                        s.AppendLine("  - " + Row(row) + (row.BindingContext == list.SwipedItem && list.SwipeView != null ? $"  << {Row(list.SwipeView)}" : ""));
+                        s.AppendLine("  - " + Row(row) + (row.BindingContext == list.SwipedItem && list.SwipeView != null ? "  << (tap action)" : ""));
                     break;
                 default:
                     var text = Text(e);
@@ -131,6 +131,12 @@ public static class Screen
 
     public static bool Tap(string what)
     {
+        foreach (var list in Walk(Top).Where(Shown).OfType<SfListView>().Where(l => l.SwipeView != null && what == "action"))
+        {
+            foreach (var t in list.SwipeView.GestureRecognizers.OfType<TapGestureRecognizer>())
+                t.SendTapped(list.SwipeView);
+            return true;
+        }
         foreach (var list in Walk(Top).Where(Shown).OfType<SfListView>())
             foreach (var item in list.Items)
                 if (list.ItemTemplate?.CreateContent() is View v && (v.BindingContext = item) != null && Row(v).Contains(what))
