@@ -34,9 +34,18 @@ namespace LantaVel.Forms
         {
             Syvatec.Forms.Syvatec.RegisterModule(nameof(LantaVel), async () => await Services.SyvatecService.GetSetup());
             Syvatec.Forms.Syvatec.HomePage = new HomePage();
+            Syvatec.Forms.Services.SyvatecService.WebSocketService.Register(Services.SyvatecService.Sync_PickingList);
+            Syvatec.Forms.Services.SyvatecService.WebSocketService.Register(Services.SyvatecService.RA_App_CallMe);
         }
 
-        public static void SetCallMe(jsonWsCallme message) => CallMe_Request.ViewModel.ItemsSource.Add(message);
+        /// <summary>A new help call: listed, and the list shown on a woken screen.</summary>
+        public static async void SetCallMe(jsonWsCallme message)
+        {
+            CallMe_Request.ViewModel.ItemsSource.Add(message);
+            DependencyService.Get<Services.IWakeUpService>()?.WakeUp();
+            if (!Shell.Current.Navigation.NavigationStack.Contains(CallMe_Request))
+                await Shell.Current.Navigation.PushAsync(CallMe_Request);
+        }
 
         public static void RemoveCallMe(jsonWsCallme message)
         {
@@ -70,7 +79,9 @@ namespace LantaVel.Forms
                     flyout.AddMenuItem(Resources.AppResources.Help, async () =>
                     {
                         var reference = await Syvatec.Forms.Syvatec.DisplayPromptAsync(Resources.AppResources.Help, Resources.AppResources.HelpReference);
-                        if (!string.IsNullOrEmpty(reference))
+                        if (reference?.Trim() == string.Empty)
+                            await Syvatec.Forms.Syvatec.DisplayAlert(Resources.AppResources.AReferenceIsNeeded);
+                        else if (reference != null)
                         {
                             var error = await Services.SyvatecService.CallMe(reference);
                             await Syvatec.Forms.Syvatec.DisplayAlert(string.IsNullOrEmpty(error) ? Resources.AppResources.HelpIsComing : error);

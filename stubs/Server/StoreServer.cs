@@ -21,6 +21,8 @@ namespace LantaVel.Server
         readonly Dictionary<string, JObject> sessions = new Dictionary<string, JObject>();
         readonly Dictionary<string, int> devicesSeen = new Dictionary<string, int>();
         int version;
+        DateTime written;
+        System.Threading.Timer watcher;
 
         public StoreServer(string dataPath, int port, bool save = false)
         {
@@ -28,6 +30,7 @@ namespace LantaVel.Server
             this.save = save;
             data = JObject.Parse(File.ReadAllText(dataPath));
             version = data["pickinglists"].Max(p => (int?)p["changed"]) ?? 0;
+            written = File.GetLastWriteTimeUtc(dataPath);
             Port = port;
             listener.Prefixes.Add(Url + "/");
         }
@@ -39,6 +42,7 @@ namespace LantaVel.Server
         public void Start()
         {
             listener.Start();
+            watcher = new System.Threading.Timer(_ => { if (File.GetLastWriteTimeUtc(path) != written) Reload(); }, null, 1000, 1000);
             Task.Run(async () =>
             {
                 while (listener.IsListening)
@@ -51,7 +55,11 @@ namespace LantaVel.Server
             });
         }
 
-        public void Dispose() => listener.Close();
+        public void Dispose()
+        {
+            watcher?.Dispose();
+            listener.Close();
+        }
 
         void Serve(HttpListenerContext context)
         {
@@ -64,7 +72,10 @@ namespace LantaVel.Server
                     answer = Answer(context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Request.Url.Query,
                         context.Request.Headers["Authorization"], body);
                     if (save)
+                    {
                         File.WriteAllText(path, data.ToString());
+                        written = File.GetLastWriteTimeUtc(path);
+                    }
                 }
             }
             catch (Exception e)
@@ -182,12 +193,17 @@ namespace LantaVel.Server
                     if (string.IsNullOrEmpty(Arg("reference")))
                         return Fail("A reference is needed");
                     var id = Guid.NewGuid().ToString("N");
-                    Queue("callme", Arg("storeid"), new JObject
-                    {
-                        { "callme", new JObject { { "managed", false }, { "reference", Arg("reference") }, { "user", Arg("user") } } },
-                        { "envelope", new JObject { { "messageid", id } } },
-                    });
+                    Queue("callme", Arg("storeid"), Call(id, false, Arg("reference"), Arg("user")), Arg("deviceid"));
                     ((JArray)data["helpcalls"]).Add(new JObject { { "id", id }, { "store", Arg("storeid") }, { "user", Arg("user") }, { "reference", Arg("reference") } });
+                    return Ok(null);
+                case "OmniCommerce_TotemHelpManaged":
+                    var call = data["helpcalls"].FirstOrDefault(c => (string)c["id"] == Arg("messageid"));
+                    if (call == null)
+                        return Fail("Help call not found");
+                    if (call["managed_by"] != null)
+                        return Fail($"The call was taken by {call["managed_by"]}");
+                    call["managed_by"] = Arg("user");
+                    Queue("callme", (string)call["store"], Call((string)call["id"], true, (string)call["reference"], Arg("user")));
                     return Ok(null);
                 case "WebSocketPoll":
                     var device = Arg("deviceid");
@@ -272,8 +288,50 @@ namespace LantaVel.Server
             Queue("pickinglistupdate", (string)pl["store"], new JObject { { "pickinglistupdate", new JObject { { "update_all", false } } } });
         }
 
-        void Queue(string method, string store, JObject payload) =>
-            ((JArray)data["queue"]).Add(new JObject { { "method", method }, { "store", store }, { "payload", payload }, { "delivered", new JArray() } });
+        /// <summary>A message for the store's devices, except the one it comes from.</summary>
+        void Queue(string method, string store, JObject payload, string fromDevice = null) =>
+            ((JArray)data["queue"]).Add(new JObject { { "method", method }, { "store", store }, { "payload", payload }, { "delivered", fromDevice == null ? new JArray() : new JArray(fromDevice) } });
+
+        static JObject Call(string id, bool managed, string reference, string user) => new JObject
+        {
+            { "callme", new JObject { { "managed", managed }, { "reference", reference }, { "user", user } } },
+            { "envelope", new JObject { { "messageid", id } } },
+        };
+
+        /// <summary>The data file edited while the server runs: the lists added, changed or removed in it are taken in and the devices told.</summary>
+        public void Reload()
+        {
+            lock (data)
+            {
+                var lists = (JArray)data["pickinglists"];
+                var edited = JObject.Parse(File.ReadAllText(path))["pickinglists"];
+                var changed = new HashSet<string>();
+                foreach (var e in edited)
+                {
+                    var current = lists.FirstOrDefault(p => (string)p["pickinglist"] == (string)e["pickinglist"]);
+                    if (current != null && JToken.DeepEquals(current, e))
+                        continue;
+                    e["changed"] = ++version;
+                    if (current == null)
+                    {
+                        e["created"] = version;
+                        lists.Add(e);
+                    }
+                    else
+                        current.Replace(e);
+                    changed.Add((string)e["store"]);
+                }
+                foreach (var gone in lists.Where(p => !edited.Any(e => (string)e["pickinglist"] == (string)p["pickinglist"]) && (int)p["status"] != 5).ToList())
+                {
+                    gone["status"] = 5;
+                    gone["changed"] = ++version;
+                    changed.Add((string)gone["store"]);
+                }
+                foreach (var store in changed)
+                    Queue("pickinglistupdate", store, new JObject { { "pickinglistupdate", new JObject { { "update_all", false } } } });
+                written = File.GetLastWriteTimeUtc(path);
+            }
+        }
 
         JToken Confirm(JObject body, JObject session)
         {

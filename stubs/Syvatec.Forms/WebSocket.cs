@@ -1,5 +1,5 @@
 // Stand-in for the vendor's web-socket service: each registration is answered by polling the server
-// every PollingTime milliseconds; each message is handed to the registration's Engage.
+// every PollingTime milliseconds; each message is handed to the registration's Engage on the main thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,9 +37,12 @@ namespace Syvatec.Forms.Services.WebSocket
 
         public void Register(Func<Task<WebSocketRegisterClass>> factory) => factories.Add(factory);
 
+        /// <summary>While a user is signed in: builds the registrations (a module's factory may give none) and polls for them.</summary>
         public void Start()
         {
             Stop();
+            if (SyvatecService.UserInfo == null)
+                return;
             var cancel = running = new CancellationTokenSource();
             Task.Run(async () =>
             {
@@ -70,7 +73,8 @@ namespace Syvatec.Forms.Services.WebSocket
                         foreach (var m in messages)
                         {
                             SyvatecService.WebSocketService.Received.Add(new KeyValuePair<string, string>(registration.MessageMethod, m.ToString(Newtonsoft.Json.Formatting.None)));
-                            registration.Engage(payloads.TryGetValue(registration.MessageMethod, out var type) ? m.ToObject(type) : m);
+                            var payload = payloads.TryGetValue(registration.MessageMethod, out var type) ? m.ToObject(type) : m;
+                            Forms.Syvatec.InvokeOnMainThread(() => registration.Engage(payload));
                         }
                 }, e => { });
         }

@@ -874,6 +874,27 @@ namespace LantaVel.Forms.Services
         /// WebSocket registration for help calls, with the same null returns as Sync_PickingList.
         /// The filters also include the user id, so the calls are scoped to the logged-in user.
         /// </summary>
+        /// <summary>
+        /// Takes a help call: the server tells every device of the store that it is managed. Gives the
+        /// server's message when it refuses, else an empty string.
+        /// </summary>
+        public static async Task<String> ManageCallMe(String messageid)
+        {
+            var result = String.Empty;
+            await Syvatec.Forms.Services.SyvatecService.RestService.MakeRequest<jsonRootobject, jsonRootobject>(
+                                                                   Syvatec.Forms.Services.SyvatecService.Connection,
+                                                                   $"/execservice.vcmd?commands=OmniCommerce_TotemHelpManaged messageid({messageid}) user({Syvatec.Forms.Services.SyvatecService.Connection.UserName})",
+                                                                   null,
+                                                                   async success_result =>
+                                                                   {
+                                                                       using (success_result)
+                                                                           if (!success_result.success)
+                                                                               result = success_result.error.message;
+                                                                   },
+                                                                   exception => result = exception.Message);
+            return result;
+        }
+
         public static async Task<Syvatec.Forms.Services.WebSocket.WebSocketRegisterClass> RA_App_CallMe()
         {
             //Not Setup

@@ -9,7 +9,7 @@ namespace LantaVel.Forms.Views
         public ObservableCollection<jsonWsCallme> ItemsSource { get; } = new ObservableCollection<jsonWsCallme>();
     }
 
-    /// <summary>The help calls of the store that nobody has taken yet.</summary>
+    /// <summary>The help calls of the store that nobody has taken yet; a tap takes one.</summary>
     public class CallMeRequestPage : ContentPage
     {
         public CallMeRequestViewModel ViewModel { get; } = new CallMeRequestViewModel();
@@ -21,6 +21,11 @@ namespace LantaVel.Forms.Views
             list.ItemTemplate.SetBinding(TextCell.TextProperty, "callme.reference");
             list.ItemTemplate.SetBinding(TextCell.DetailProperty, "callme.user");
             list.SetBinding(ListView.ItemsSourceProperty, nameof(ViewModel.ItemsSource));
+            list.ItemTapped += async (s, e) =>
+            {
+                if (e.Item is jsonWsCallme call && await Syvatec.Forms.Syvatec.DisplayAlert(string.Format(Forms.Resources.AppResources.TakeTheCall_, call.callme.reference), Forms.Resources.AppResources.Take))
+                    await Services.SyvatecService.ManageCallMe(call.envelope.messageid);
+            };
             Content = list;
             BindingContext = ViewModel;
         }
