@@ -84,17 +84,30 @@ namespace LantaVel.Forms.Models
         public string value { get; set; }
     }
 
-    /// <summary>One line of a picking list: a product, what is requested and what is picked.</summary>
-    public class jsonPickinglistdetail : IMasterDetailPicking, INotifyPropertyChanged
+    /// <summary>A product as the server describes it, with what its rows and cards show of it.</summary>
+    public class jsonProduct
     {
-        public long sequence { get; set; }
-        public string product { get; set; }
         public string productcode { get; set; }
         public string productdescription { get; set; }
         public string brand { get; set; }
         public string color { get; set; }
         public string size { get; set; }
         public string image_url { get; set; }
+        public jsonExtrainfo[] extra_info { get; set; }
+
+        public bool noimage => string.IsNullOrEmpty(image_url);
+        public ImageSource image => noimage ? null : ImageSource.FromUri(new Uri(image_url));
+        public string overline => brand;
+        public string title => productdescription;
+        public string subtitle => color;
+        public bool size_isvisible => !string.IsNullOrEmpty(size);
+    }
+
+    /// <summary>One line of a picking list: a product, what is requested and what is picked.</summary>
+    public class jsonPickinglistdetail : jsonProduct, IMasterDetailPicking, INotifyPropertyChanged
+    {
+        public long sequence { get; set; }
+        public string product { get; set; }
         public string supplierproductcode { get; set; }
         public string pickinglineid { get; set; }
         public int quantityrequested { get; set; }
@@ -109,7 +122,6 @@ namespace LantaVel.Forms.Models
         public string[] giftcardcodes { get; set; }
         public jsonPrice price { get; set; }
         public jsonBarcode[] barcodes { get; set; }
-        public jsonExtrainfo[] extra_info { get; set; }
         public bool showdetails { get; set; }
 
         public bool notFound => !isauxproduct && close_status == 0 && quantityallocated < quantityrequested;
@@ -118,15 +130,9 @@ namespace LantaVel.Forms.Models
         public bool addEnabled => isauxproduct || quantityallocated < quantityrequested;
         public string meta => quantityallocated.ToString();
         public string meta2 => "/" + quantityrequested;
-        public string overline => brand;
-        public string title => productdescription;
-        public string subtitle => color;
         public string check => close_status == 3 ? "\ue86c" : close_status == 1 ? "\ue5c9" : string.Empty;
         public Color checkcolor => close_status == 3 ? Color.Green : Color.Red;
-        public bool noimage => string.IsNullOrEmpty(image_url);
-        public ImageSource image => noimage ? null : ImageSource.FromUri(new Uri(image_url));
         public double rotation => showdetails ? 180 : 0;
-        public bool size_isvisible => !string.IsNullOrEmpty(size);
         public bool supplierproductcode_isvisible => !string.IsNullOrEmpty(supplierproductcode);
         public string barcode => barcodes?.FirstOrDefault()?.code;
         public jsonExtrainfo[] extrainfo_Items => extra_info;

@@ -32,25 +32,12 @@ namespace LantaVel.Forms.Models
         public void Dispose() => AuxProducts = null;
     }
 
-    public class jsonNotfoundsquery
+    /// <summary>A product of the store's not-found list: on it (active) since dt_not_found, or not.</summary>
+    public class jsonNotfoundsquery : jsonProduct
     {
         public string id { get; set; }
-        public string productcode { get; set; }
-        public string productdescription { get; set; }
-        public string brand { get; set; }
-        public string color { get; set; }
-        public string size { get; set; }
-        public string image_url { get; set; }
         public bool active { get; set; }
         public DateTime? dt_not_found { get; set; }
-        public jsonExtrainfo[] extra_info { get; set; }
-
-        public bool noimage => string.IsNullOrEmpty(image_url);
-        public ImageSource image => noimage ? null : ImageSource.FromUri(new Uri(image_url));
-        public string overline => brand;
-        public string title => productdescription;
-        public string subtitle => color;
-        public bool size_isvisible => !string.IsNullOrEmpty(size);
     }
 
     public class jsonStock
