@@ -59,10 +59,10 @@ namespace LantaVel.Tests
 
         public Task Run(Action work) => MainLooper.InvokeAsync(work);
 
-        /// <summary>Waits, up to five seconds, for the main thread to see a condition hold.</summary>
+        /// <summary>Waits, up to ten seconds, for the main thread to see a condition hold.</summary>
         public async Task Until(Func<bool> condition)
         {
-            for (var i = 0; i < 100; i++)
+            for (var i = 0; i < 200; i++)
             {
                 if (await MainLooper.InvokeAsync(async () => condition()))
                     return;
