@@ -130,8 +130,9 @@ namespace Syvatec.Forms
         public static Task<bool> DisplayAlert(string message, string accept) =>
             DisplayAlert(Name, message, accept, Resources.AppResources.Cancel);
 
-        public static Task<bool> DisplayAlert(string message, string accept, string cancel) =>
-            DisplayAlert(Name, message, accept, cancel);
+        /// <summary>A question (message, accept, cancel), or, when it starts with the app's name, a message under that title (title, message, cancel).</summary>
+        public static Task<bool> DisplayAlert(string messageOrTitle, string acceptOrMessage, string cancel) =>
+            messageOrTitle == Name ? DisplayAlert(Name, acceptOrMessage, null, cancel) : DisplayAlert(Name, messageOrTitle, acceptOrMessage, cancel);
 
         /// <summary>Raised on Xamarin.Forms' own alert channel, which the platform answers.</summary>
         public static Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
