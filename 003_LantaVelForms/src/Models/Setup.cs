@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
-using Xamarin.Forms;
 
 namespace LantaVel.Forms.Models
 {
