@@ -47,10 +47,13 @@ namespace LantaVel.Forms
                 await Shell.Current.Navigation.PushAsync(CallMe_Request);
         }
 
+        /// <summary>A call taken: unlisted, and with no calls left a screen woken for them sleeps again.</summary>
         public static void RemoveCallMe(jsonWsCallme message)
         {
             foreach (var i in CallMe_Request.ViewModel.ItemsSource.Where(i => i.envelope.messageid == message.envelope.messageid).ToList())
                 CallMe_Request.ViewModel.ItemsSource.Remove(i);
+            if (!CallMe_Request.ViewModel.ItemsSource.Any())
+                DependencyService.Get<Services.IWakeUpService>()?.Sleep();
         }
 
         /// <summary>Settings: the page that chooses the RA setup. Tree: the module's tabs beside home.</summary>

@@ -1,5 +1,7 @@
 // Stand-in for the Android device (Mono.Android): the Android, Java and AndroidX members that the LantaVel
-// platform services call. A plain stand-in: there is no phone here, so it only keeps what it is told.
+// platform services call. A plain stand-in: there is no phone here, so it keeps the device's state, which the
+// Device program prints: its settings (sdk_int, android_id, install_non_market_apps, can_request_package_installs,
+// heap_mb) are the app's preferences, set by the Device's arguments or its "set" command.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,7 +16,7 @@ namespace Android.Content
         public PM.PackageManager PackageManager { get; } = new PM.PackageManager();
         public ContentResolver ContentResolver { get; } = new ContentResolver();
         public Java.Lang.Class Class => new Java.Lang.Class(GetType());
-        public Java.IO.File GetExternalFilesDir(string type) => new Java.IO.File(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, type));
+        public Java.IO.File GetExternalFilesDir(string type) => OS.Environment.Folder("Android", "data", PackageName, "files", type);
         public object GetSystemService(string name) => name == PowerService ? new OS.PowerManager() : null;
     }
 
@@ -25,9 +27,10 @@ namespace Android.Content
 
     public class Intent
     {
-        public Intent(string action, Net.Uri uri) { Action = action; }
+        public Intent(string action, Net.Uri uri) { Action = action; Data = uri; }
         public Intent(Context context, Java.Lang.Class type) { }
         public string Action { get; private set; }
+        public Net.Uri Data { get; }
         public Intent SetAction(string action) { Action = action; return this; }
     }
 
@@ -40,13 +43,17 @@ namespace Android.Content.PM
 
     public class PackageManager
     {
-        public bool CanRequestPackageInstalls() => false;
+        /// <summary>Whether the user let this app install packages ("Install unknown apps").</summary>
+        public bool CanRequestPackageInstalls() => Xamarin.Essentials.Preferences.Get("can_request_package_installs", false);
         public PackageInstaller PackageInstaller { get; } = new PackageInstaller();
     }
 
     public class PackageInstaller
     {
         readonly List<Session> sessions = new List<Session>();
+
+        /// <summary>The size of each package committed for install, for the device to print.</summary>
+        public static List<long> Committed { get; } = new List<long>();
 
         public int CreateSession(SessionParams p) { sessions.Add(new Session()); return sessions.Count - 1; }
         public Session OpenSession(int id) => sessions[id];
@@ -55,8 +62,9 @@ namespace Android.Content.PM
 
         public class Session
         {
-            public Stream OpenWrite(string name, long offset, long length) => new MemoryStream();
-            public void Commit(IntentSender sender) { }
+            readonly MemoryStream package = new MemoryStream();
+            public Stream OpenWrite(string name, long offset, long length) => package;
+            public void Commit(IntentSender sender) => Committed.Add(package.ToArray().LongLength);
         }
     }
 }
@@ -65,8 +73,10 @@ namespace Android.App
 {
     public class Activity : Content.Context
     {
-        public void StartActivityForResult(Content.Intent intent, int requestCode) { }
-        public bool MoveTaskToBack(bool nonRoot) => true;
+        /// <summary>The activities started, such as a settings request, for the device to show.</summary>
+        public static List<Content.Intent> Started { get; } = new List<Content.Intent>();
+        public void StartActivityForResult(Content.Intent intent, int requestCode) => Started.Add(intent);
+        public virtual bool MoveTaskToBack(bool nonRoot) => true;
     }
 
     public class Application
@@ -87,6 +97,7 @@ namespace Android.Net
     {
         Uri(string value) => Value = value;
         public string Value { get; }
+        public override string ToString() => Value;
         public string Path => new System.Uri(Value).LocalPath;
         public static Uri Parse(string value) => new Uri(value);
     }
@@ -101,25 +112,41 @@ namespace Android.OS
 
     public static class Build
     {
-        public static class VERSION { public static BuildVersionCodes SdkInt => BuildVersionCodes.R; }
+        public static class VERSION { public static BuildVersionCodes SdkInt => (BuildVersionCodes)int.Parse(Xamarin.Essentials.Preferences.Get("sdk_int", "30")); }
     }
 
     public static class Environment
     {
         public static string DirectoryDownloads => "Download";
-        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, type));
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => Folder(type);
+
+        /// <summary>A folder of the device's shared storage, kept in the app's data folder.</summary>
+        public static Java.IO.File Folder(params string[] parts) =>
+            new Java.IO.File(Directory.CreateDirectory(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "storage", Path.Combine(parts))).FullName);
     }
 
+    /// <summary>The screen: on, or off while the phone sleeps; a wake lock that causes a wake-up turns it on, and once released the screen times out.</summary>
     public class PowerManager
     {
-        public bool IsInteractive { get; set; } = true;
-        public WakeLock NewWakeLock(WakeLockFlags flags, string tag) => new WakeLock();
+        public static bool ScreenOn { get; set; } = true;
+        public bool IsInteractive => ScreenOn;
+        public WakeLock NewWakeLock(WakeLockFlags flags, string tag) => new WakeLock(flags);
 
         public class WakeLock
         {
+            readonly WakeLockFlags flags;
+            public WakeLock(WakeLockFlags flags) => this.flags = flags;
             public bool IsHeld { get; private set; }
-            public void Acquire() => IsHeld = true;
-            public void Release() => IsHeld = false;
+            public void Acquire()
+            {
+                IsHeld = true;
+                ScreenOn |= flags.HasFlag(WakeLockFlags.AcquireCausesWakeup);
+            }
+            public void Release()
+            {
+                IsHeld = false;
+                ScreenOn = false;
+            }
         }
     }
 }
@@ -130,13 +157,14 @@ namespace Android.Provider
     {
         public static class Secure
         {
-            public static int GetInt(Content.ContentResolver resolver, string name, int fallback) => fallback;
+            public static int GetInt(Content.ContentResolver resolver, string name, int fallback) => Global.GetInt(resolver, name, fallback);
             public static string GetString(Content.ContentResolver resolver, string name) => Xamarin.Essentials.Preferences.Get(name, "device-1");
         }
 
         public static class Global
         {
-            public static int GetInt(Content.ContentResolver resolver, string name, int fallback) => fallback;
+            public static int GetInt(Content.ContentResolver resolver, string name, int fallback) =>
+                int.TryParse(Xamarin.Essentials.Preferences.Get(name, null), out var value) ? value : fallback;
         }
     }
 }
@@ -227,8 +255,9 @@ namespace Java.Lang
     public class Runtime
     {
         public static Runtime GetRuntime() => new Runtime();
-        public long FreeMemory() => TotalMemory() - System.GC.GetTotalMemory(false);
-        public long TotalMemory() => 512L << 20;
+        /// <summary>What the app's process leaves free of the memory that the device gives it.</summary>
+        public long FreeMemory() => TotalMemory() - System.Environment.WorkingSet;
+        public long TotalMemory() => long.Parse(Xamarin.Essentials.Preferences.Get("heap_mb", "512")) << 20;
     }
 }
 

@@ -213,5 +213,12 @@ namespace Xamarin.Forms.Platform.Android
         public Task Sleep() => MainLooper.InvokeAsync(() => { OnPause(); OnStop(); });
 
         public Task Wake() => MainLooper.InvokeAsync(() => { OnRestart(); OnStart(); OnResume(); });
+
+        /// <summary>The task moves behind the others: the activity stops.</summary>
+        public override bool MoveTaskToBack(bool nonRoot)
+        {
+            _ = Sleep();
+            return true;
+        }
     }
 }

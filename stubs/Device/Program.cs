@@ -35,8 +35,8 @@ static class Program
             if (line == null || line == "quit")
                 return;
             var (verb, rest) = Split(line.Trim());
-            if (verb == "sleep") { await activity.Sleep(); continue; }
-            if (verb == "resume") { await activity.Wake(); continue; }
+            if (verb == "sleep") { Android.OS.PowerManager.ScreenOn = false; await activity.Sleep(); continue; }
+            if (verb == "resume") { Android.OS.PowerManager.ScreenOn = true; await activity.Wake(); continue; }
             var said = await MainLooper.InvokeAsync(async () => Command(verb, rest));
             if (said != null)
                 Console.WriteLine(said);
@@ -71,7 +71,12 @@ static class Program
             case "back": Screen.Back(); return null;
             case "menu": return Screen.Menu(rest) ? null : "no menu entry " + rest;
             case "tab": Shell.Current.GoToAsync("//main/" + rest); return null;
-            default: return "commands: tap TEXT|NAME|action, type NAME TEXT, scan CODE, swipe ROW [OFFSET], refresh, yes, no, answer TEXT, back, menu ENTRY, tab ROUTE, sleep, resume, quit";
+            case "set":
+                var (key, value) = Split(rest);
+                Xamarin.Essentials.Preferences.Set(key, value);
+                return null;
+            case "device": return Screen.DeviceState();
+            default: return "commands: tap TEXT|NAME|action, type NAME TEXT, scan CODE, swipe ROW [OFFSET], refresh, yes, no, answer TEXT, back, menu ENTRY, tab ROUTE, sleep, resume, set SETTING VALUE, device, quit";
         }
     }
 }

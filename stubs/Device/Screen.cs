@@ -75,7 +75,7 @@ public static class Screen
             s.AppendLine("tabs: " + string.Join("  ", Syvatec.Forms.Views.Flyout.TabBars.Items.Select((t, i) => t.Title + (Syvatec.Forms.Views.ShellBadge.Badges.TryGetValue(i, out var b) && b != "" ? $"({b})" : ""))));
         if (shell != null)
             s.AppendLine("menu: " + string.Join(", ", shell.Items.Where(i => !(i is TabBar)).Select(i => i.Title)));
-        s.AppendLine($"page: {top?.GetType().Name} {top?.Title}");
+        s.AppendLine($"page: {top?.GetType().Name} {top?.Title}" + (Android.OS.PowerManager.ScreenOn ? "" : "  (screen off)"));
         if (top is ContentPage content && content.Content is StackLayout splash && splash.Children.OfType<ActivityIndicator>().Any())
             s.AppendLine("  (loading)");
         foreach (var e in Visible(top).Where(Shown))
@@ -85,6 +85,7 @@ public static class Screen
             {
                 case Entry entry: s.AppendLine($"  {name}[{entry.Text ?? entry.Placeholder}]"); break;
                 case Syncfusion.XForms.TextInputLayout.SfTextInputLayout layout when layout.HasError: s.AppendLine($"  ! {layout.ErrorText}"); break;
+                case ProgressBar bar when bar.GetType() == typeof(ProgressBar): s.AppendLine($"  {name}[{bar.Progress:P0}]"); break;
                 case Picker picker: s.AppendLine($"  {name}<{picker.SelectedItem}> of {string.Join(", ", picker.Items)}"); break;
                 case ListView list:
                     object group = null;
@@ -117,9 +118,27 @@ public static class Screen
         foreach (var notification in Android.App.NotificationManager.Posted)
             s.AppendLine($"notification: {notification.Title}: {notification.Text}");
         Android.App.NotificationManager.Posted.Clear();
+        foreach (var intent in Android.App.Activity.Started)
+            s.AppendLine($"activity: {intent.Action} {intent.Data}");
+        Android.App.Activity.Started.Clear();
+        foreach (var size in Android.Content.PM.PackageInstaller.Committed)
+            s.AppendLine($"package installer: installing a package of {size} bytes");
+        Android.Content.PM.PackageInstaller.Committed.Clear();
         if (Plugin.SimpleAudioPlayer.SimpleAudioPlayer.LastPlayed is string sound)
 { s.AppendLine("sound: " + sound); Plugin.SimpleAudioPlayer.SimpleAudioPlayer.LastPlayed = null; }
         return s.ToString();
+    }
+
+    /// <summary>The device's state: its settings, folders, screen and the app's theme.</summary>
+    public static string DeviceState()
+    {
+        string Setting(string key, string fallback) => $"{key}={Xamarin.Essentials.Preferences.Get(key, fallback)}";
+        return string.Join("\n", $"Android {Xamarin.Essentials.DeviceInfo.VersionString}, " + string.Join(", ", Setting("sdk_int", "30"), Setting("android_id", "device-1"),
+                Setting("install_non_market_apps", "0"), Setting("can_request_package_installs", "false"), Setting("heap_mb", "512")),
+            "Downloads: " + Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath,
+            "app's Downloads: " + LantaVel.Droid.MainActivity.Current.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads).AbsolutePath,
+            "cache: " + Xamarin.Essentials.FileSystem.CacheDirectory,
+            $"screen {(Android.OS.PowerManager.ScreenOn ? "on" : "off")}, theme {Application.Current.RequestedTheme}");
     }
 
     /// <summary>An entry's name: its x:Name, else the hint of the input layout around it.</summary>

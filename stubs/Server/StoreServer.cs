@@ -63,6 +63,11 @@ namespace LantaVel.Server
 
         void Serve(HttpListenerContext context)
         {
+            if (context.Request.Url.AbsolutePath.StartsWith("/updates/"))
+            {
+                ServeFile(context);
+                return;
+            }
             JToken answer;
             try
             {
@@ -85,6 +90,21 @@ namespace LantaVel.Server
             var bytes = Encoding.UTF8.GetBytes(answer.ToString(Newtonsoft.Json.Formatting.None));
             context.Response.ContentType = "application/json";
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+
+        /// <summary>An app's update file, from the updates folder beside the data, to a signed-in device.</summary>
+        void ServeFile(HttpListenerContext context)
+        {
+            var file = Path.Combine(Path.GetDirectoryName(path), context.Request.Url.AbsolutePath.TrimStart('/'));
+            lock (data)
+                context.Response.StatusCode = !sessions.ContainsKey(context.Request.QueryString["Authorization"] ?? "") ? 401 : File.Exists(file) ? 200 : 404;
+            if (context.Response.StatusCode == 200)
+            {
+                var bytes = File.ReadAllBytes(file);
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            }
             context.Response.Close();
         }
 
@@ -130,6 +150,9 @@ namespace LantaVel.Server
                 case "GetServiceAttributes":
                     var service = data["services"].FirstOrDefault(s => (string)s["id"] == Arg("id"));
                     return service == null ? Fail("Unknown service " + Arg("id")) : Ok(new JObject { { "attributes", service["attributes"] }, { "polling", service["polling"] } });
+                case "GetAppUpdate":
+                    var app = data["apps"].FirstOrDefault(s => (string)s["name"] == Arg("app"));
+                    return app == null ? Fail("Unknown app " + Arg("app")) : Ok(app);
                 case "incrementalsearch":
                     return Arg("class") == "kOmniCommerceRASetup"
                         ? Ok(new JObject { { "records", new JArray(data["rasetups"].Select(s => new JObject { { "name", s["name"] }, { "description", s["description"] } })) } })
@@ -298,13 +321,15 @@ namespace LantaVel.Server
             { "envelope", new JObject { { "messageid", id } } },
         };
 
-        /// <summary>The data file edited while the server runs: the lists added, changed or removed in it are taken in and the devices told.</summary>
+        /// <summary>The data file edited while the server runs: the apps' versions are taken in, and the lists added, changed or removed in it, and the devices told.</summary>
         public void Reload()
         {
             lock (data)
             {
                 var lists = (JArray)data["pickinglists"];
-                var edited = JObject.Parse(File.ReadAllText(path))["pickinglists"];
+                var file = JObject.Parse(File.ReadAllText(path));
+                data["apps"] = file["apps"];
+                var edited = file["pickinglists"];
                 var changed = new HashSet<string>();
                 foreach (var e in edited)
                 {

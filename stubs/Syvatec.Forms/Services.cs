@@ -51,6 +51,12 @@ namespace Syvatec.Forms.Services
         public string[] values { get; set; }
     }
 
+    public class AppUpdate
+    {
+        public string version { get; set; }
+        public string apk { get; set; }
+    }
+
     public class ServiceAttributes
     {
         public ServiceAttribute[] attributes { get; set; }
@@ -171,7 +177,7 @@ namespace Syvatec.Forms.Services
                 CurrentUser = new CurrentUser { StoreOperator = new StoreOperator { IsSupervisor = info.supervisor } };
             }, e => message = e.Message, body.ToString());
             if (message == null)
-                await DefaultCalls(Connection, false);
+                await DefaultCalls(Connection, true);
             return message;
         }
 
@@ -186,13 +192,25 @@ namespace Syvatec.Forms.Services
                 await Forms.Syvatec.HomePage.Show();
         }
 
-        /// <summary>After a start or a sign-in: tells the pages whether a user is signed in and registers the modules' web-socket services.</summary>
+        /// <summary>Tells the pages whether a user is signed in and registers the modules' web-socket services; at a start or a
+        /// sign-in it also takes the app's version that the server offers: a newer one is installed, an older one downloaded.</summary>
         public static async Task DefaultCalls(Connection connection, bool start)
         {
             var logged = UserInfo != null;
             MessagingCenter.Send(MessageHub, "IsLogged", logged);
-            if (logged)
-                WebSocketService.Start();
+            if (!logged)
+                return;
+            WebSocketService.Start();
+            AppUpdate update = null;
+            if (start)
+                await RestService.MakeRequest<jsonRootobject, AppUpdate>(connection, $"/execservice.vcmd?commands=GetAppUpdate app({Forms.Syvatec.Name})", null,
+                    async r => update = r.success ? (AppUpdate)r.data : null, e => { });
+            var order = update == null ? 0 : Version.Parse(update.version).CompareTo(Version.Parse(Forms.Syvatec.Version));
+            if (order == 0 || !(DependencyService.Get<IFileSystemService>() is IFileSystemService files))
+                return;
+            Forms.Syvatec.HomePage.Updating = true;
+            if (!files.DownloadAndInstall(update.apk, order > 0))
+                Forms.Syvatec.HomePage.Updating = false;
         }
 
         public static async Task<ServiceAttributes> GetServiceAttributes(string id, string usercode)

@@ -66,6 +66,7 @@ namespace Syvatec.Forms
 
         public static Application App => display as Application;
         public static string Name => display?.Name;
+        public static string Version => display?.Version;
         public static UISetup UISetup { get; } = new UISetup();
         public static NetworkAccessEnum IsConnected { get; set; } = NetworkAccessEnum.Connected;
         public static IEnumerable<Func<Task>> AfterLoading => afterLoading;
@@ -73,13 +74,19 @@ namespace Syvatec.Forms
         public static ISimpleAudioPlayer Beep { get; } = new SimpleAudioPlayer("beep");
         public static ISimpleAudioPlayer WrongBeep { get; } = new SimpleAudioPlayer("wrongbeep");
 
-        /// <summary>Runs each module's Init (a module registers itself through <see cref="RegisterModule"/>) and shows the splash.</summary>
+        /// <summary>Applies the app's theme (setting DarkMode) behind the platform's splash, runs each module's Init (a module
+        /// registers itself through <see cref="RegisterModule"/>) and shows the app's splash.</summary>
         public static void Init(IDisplay app, Action[] moduleInits)
         {
             display = app;
             DependencyService.Register<BarcodeReaderService>();
             DependencyService.Register<SoftKeyboard>();
             Resources.Theme.Apply(App.Resources);
+            if (DependencyService.Get<IThemeChangerService>() is IThemeChangerService theme)
+            {
+                display.MainPage = theme.Splash;
+                theme.ApplyTheme(Xamarin.Essentials.Preferences.Get("DarkMode", false));
+            }
             foreach (var init in moduleInits)
                 init();
             display.ShowSplash();
@@ -97,7 +104,7 @@ namespace Syvatec.Forms
         public static bool ModuleIsVisible(string module) =>
             modules.Contains(module) && Xamarin.Essentials.Preferences.Get("VisibleModules", "").Split(',').Contains(module);
 
-        /// <summary>The framework's entries: a plain page of what it holds (the signed-in user, or the pushed messages of each kind).</summary>
+        /// <summary>The framework's entries: a plain page of what it holds (the signed-in user and the device's memory, or the pushed messages of each kind).</summary>
         public static void AddMenuItem(Flyout flyout, FlyoutMenuItemsEnum item) =>
             flyout.AddMenuItem(item.ToString(), () => Shell.Current.Navigation.PushAsync(new ContentPage
             {
@@ -105,16 +112,21 @@ namespace Syvatec.Forms
                 Content = new ListView
                 {
                     ItemsSource = item == FlyoutMenuItemsEnum.User
-                        ? new[] { SyvatecService.UserInfo?.usercode, SyvatecService.Connection.StoreCode, SyvatecService.Connection.SyvatecHost }
+                        ? new[] { SyvatecService.UserInfo?.usercode, SyvatecService.Connection.StoreCode, SyvatecService.Connection.SyvatecHost, MemoryStatus }
                         : SyvatecService.WebSocketService.Received
                             .Where(m => m.Key == (item == FlyoutMenuItemsEnum.Notifications ? "pickinglistupdate" : "callme"))
                             .Select(m => m.Value).ToArray(),
                 },
             }));
 
+        /// <summary>The device's memory as its colour's name: Green, Orange or Red.</summary>
+        static string MemoryStatus => DependencyService.Get<IMemoryService>() is IMemoryService memory
+            ? "Memory " + typeof(Color).GetFields().First(f => f.FieldType == typeof(Color) && f.GetValue(null).Equals(memory.GetMemoryStatus())).Name : null;
+
         public static async Task OnStart() => await SyvatecService.DefaultCalls(SyvatecService.Connection, true);
 
-        public static async Task OnSleep() => SyvatecService.WebSocketService.Stop();
+        /// <summary>The app keeps its connection in the background, so that pushed calls still reach it.</summary>
+        public static Task OnSleep() => Task.CompletedTask;
 
         public static async Task OnResume() => SyvatecService.WebSocketService.Start();
 

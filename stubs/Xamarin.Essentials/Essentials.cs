@@ -98,6 +98,9 @@ namespace Xamarin.Essentials
     public static class DeviceInfo
     {
         public static DevicePlatform Platform => DevicePlatform.Android;
-        public static string VersionString => "11";
+        static readonly string[] releases = { "4.1", "4.2", "4.3", "4.4", "4.4W", "5.0", "5.1", "6.0", "7.0", "7.1", "8.0", "8.1", "9", "10", "11", "12", "12L", "13", "14" };
+
+        /// <summary>The Android release of the device's SDK level (setting sdk_int, 16 to 34).</summary>
+        public static string VersionString => releases[int.Parse(Preferences.Get("sdk_int", "30")) - 16];
     }
 }
