@@ -132,11 +132,13 @@ public static class Screen
     /// <summary>The device's state: its settings, folders, screen and the app's theme.</summary>
     public static string DeviceState()
     {
-        string Setting(string key, string fallback) => $"{key}={Xamarin.Essentials.Preferences.Get(key, fallback)}";
-        return string.Join("\n", $"Android {Xamarin.Essentials.DeviceInfo.VersionString}, " + string.Join(", ", Setting("sdk_int", "30"), Setting("android_id", "device-1"),
-                Setting("install_non_market_apps", "0"), Setting("can_request_package_installs", "false"), Setting("heap_mb", "512")),
+        var activity = LantaVel.Droid.MainActivity.Current;
+        return string.Join("\n", $"Android {Xamarin.Essentials.DeviceInfo.VersionString}, sdk_int={(int)Android.OS.Build.VERSION.SdkInt}, "
+                + $"android_id={Android.Provider.Settings.Secure.GetString(activity.ContentResolver, "android_id")}, "
+                + $"install_non_market_apps={Android.Provider.Settings.Global.GetInt(activity.ContentResolver, "install_non_market_apps", 0)}, "
+                + $"can_request_package_installs={activity.PackageManager.CanRequestPackageInstalls()}, heap_mb={Java.Lang.Runtime.GetRuntime().TotalMemory() >> 20}",
             "Downloads: " + Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath,
-            "app's Downloads: " + LantaVel.Droid.MainActivity.Current.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads).AbsolutePath,
+            "app's Downloads: " + activity.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads).AbsolutePath,
             "cache: " + Xamarin.Essentials.FileSystem.CacheDirectory,
             $"screen {(Android.OS.PowerManager.ScreenOn ? "on" : "off")}, theme {Application.Current.RequestedTheme}");
     }

@@ -201,9 +201,10 @@ namespace Syvatec.Forms.Services
             if (!logged)
                 return;
             WebSocketService.Start();
+            if (!start)
+                return;
             AppUpdate update = null;
-            if (start)
-                await RestService.MakeRequest<jsonRootobject, AppUpdate>(connection, $"/execservice.vcmd?commands=GetAppUpdate app({Forms.Syvatec.Name})", null,
+            await RestService.MakeRequest<jsonRootobject, AppUpdate>(connection, $"/execservice.vcmd?commands=GetAppUpdate app({Forms.Syvatec.Name})", null,
                     async r => update = r.success ? (AppUpdate)r.data : null, e => { });
             var order = update == null ? 0 : Version.Parse(update.version).CompareTo(Version.Parse(Forms.Syvatec.Version));
             if (order == 0 || !(DependencyService.Get<IFileSystemService>() is IFileSystemService files))

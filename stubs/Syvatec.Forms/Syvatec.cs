@@ -125,10 +125,10 @@ namespace Syvatec.Forms
 
         public static async Task OnStart() => await SyvatecService.DefaultCalls(SyvatecService.Connection, true);
 
-        /// <summary>The app keeps its connection in the background, so that pushed calls still reach it.</summary>
+        /// <summary>The app keeps its connection in the background, so that pushed calls still reach it, and goes on with it on resuming.</summary>
         public static Task OnSleep() => Task.CompletedTask;
 
-        public static async Task OnResume() => SyvatecService.WebSocketService.Start();
+        public static Task OnResume() => Task.CompletedTask;
 
         public static string ReplaceInvalidChars(string s) =>
             string.Concat(s.Select(c => System.IO.Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
