@@ -33,7 +33,11 @@ namespace Xamarin.Essentials
     public static class Preferences
     {
         static string FilePath => Path.Combine(FileSystem.AppDataDirectory, "preferences.json");
-        static JObject Load() => File.Exists(FilePath) ? JObject.Parse(File.ReadAllText(FilePath)) : new JObject();
+        static JObject Load()
+        {
+            lock (typeof(Preferences))
+                return File.Exists(FilePath) ? JObject.Parse(File.ReadAllText(FilePath)) : new JObject();
+        }
 
         public static string Get(string key, string defaultValue) => Load().Value<string>(key) ?? Settings.Get(key, defaultValue);
         public static bool Get(string key, bool defaultValue) => bool.TryParse(Get(key, null), out var b) ? b : defaultValue;
