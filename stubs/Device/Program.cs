@@ -55,8 +55,11 @@ static class Program
         {
             case "tap": return Screen.Tap(rest) ? null : "nothing to tap: " + rest;
             case "type":
-                var (name, text) = Split(rest);
-                return Screen.Type(name, text) ? null : "no entry named " + name;
+                var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                for (var n = words.Length; n > 0; n--)
+                    if (Screen.Type(string.Join(" ", words.Take(n)), string.Join(" ", words.Skip(n))))
+                        return null;
+                return "no entry named " + rest;
             case "scan": Syvatec.Forms.BarcodeReaderService.Read(rest); return null;
             case "swipe":
                 var (row, offset) = Split(rest);

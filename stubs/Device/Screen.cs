@@ -92,7 +92,7 @@ public static class Screen
                     foreach (var (item, view) in Rows(list))
                     {
                         var key = list.IsGroupingEnabled ? list.ItemsSource.Cast<IEnumerable>().First(g => g.Cast<object>().Contains(item)) : null;
-                        if (key != group && (group = key) is System.Linq.IGrouping<string, object> || key?.GetType().GetProperty("Key") != null)
+                        if (key != group && ((group = key) is System.Linq.IGrouping<string, object> || key?.GetType().GetProperty("Key") != null))
                             s.AppendLine("  # " + key.GetType().GetProperty("Key").GetValue(key));
                         s.AppendLine("  - " + Row(view));
                     }
