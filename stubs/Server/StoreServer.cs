@@ -74,6 +74,8 @@ namespace LantaVel.Server
                 var body = new StreamReader(context.Request.InputStream).ReadToEnd();
                 lock (data)
                 {
+                    if (File.GetLastWriteTimeUtc(path) != written)
+                        Reload();
                     answer = Answer(context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Request.Url.Query,
                         context.Request.Headers["Authorization"], body);
                     if (save)
