@@ -70,6 +70,34 @@ namespace LantaVel.Tests
         }
 
         [Fact]
+        public async Task TappingALineShowsItsExtraInfoInTheDetailPopup()
+        {
+            var vm = await Pick("PL001");
+            try
+            {
+                var page = await app.Run(async () => Shell.Current.Navigation.NavigationStack.Last());
+                await app.Run(() => AppFixture.Find<Syncfusion.ListView.XForms.SfListView>(page, "ListView").Tap(Line(vm, "P2")));
+                await app.Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is DetailPopup);
+                var rows = await app.Run(async () =>
+                {
+                    var list = AppFixture.Find<ListView>(PopupNavigation.Instance.PopupStack.Last(), "ExtraInfo");
+                    return list.ItemsSource.Cast<object>().Select(item =>
+                    {
+                        var cell = (ViewCell)list.ItemTemplate.CreateContent();
+                        cell.BindingContext = item;
+                        return ((Label)cell.View).FormattedText.ToString();
+                    }).ToList();
+                });
+                Assert.Equal(new[] { "Shelf B1" }, rows);
+            }
+            finally
+            {
+                await app.Run(() => PopupNavigation.Instance.PopAsync());
+                await Leave(vm, "PL001");
+            }
+        }
+
+        [Fact]
         public async Task AGiftCardIsCountedOnceOnItsLine()
         {
             var vm = await Pick("PL002");

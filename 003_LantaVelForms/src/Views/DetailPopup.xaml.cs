@@ -26,6 +26,7 @@ namespace LantaVel.Forms.Views
             ViewModel = viewModel;
 
             InitializeComponent();
+            ExtraInfo.ItemTemplate = new DataTemplate(CreateExtraInfoCell);
 
             BindingContext = this.ViewModel;
 
