@@ -22,7 +22,6 @@ namespace LantaVel.Server
         readonly Dictionary<string, int> devicesSeen = new Dictionary<string, int>();
         int version;
         DateTime written;
-        System.Threading.Timer watcher;
 
         public StoreServer(string dataPath, int port, bool save = false)
         {
@@ -42,7 +41,6 @@ namespace LantaVel.Server
         public void Start()
         {
             listener.Start();
-            watcher = new System.Threading.Timer(_ => { if (File.GetLastWriteTimeUtc(path) != written) Reload(); }, null, 1000, 1000);
             Task.Run(async () =>
             {
                 while (listener.IsListening)
@@ -57,7 +55,6 @@ namespace LantaVel.Server
 
         public void Dispose()
         {
-            watcher?.Dispose();
             listener.Close();
         }
 
