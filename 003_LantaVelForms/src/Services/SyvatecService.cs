@@ -871,10 +871,6 @@ namespace LantaVel.Forms.Services
         }
 
         /// <summary>
-        /// WebSocket registration for help calls, with the same null returns as Sync_PickingList.
-        /// The filters also include the user id, so the calls are scoped to the logged-in user.
-        /// </summary>
-        /// <summary>
         /// Takes a help call: the server tells every device of the store that it is managed. Gives the
         /// server's message when it refuses, else an empty string.
         /// </summary>
@@ -895,6 +891,10 @@ namespace LantaVel.Forms.Services
             return result;
         }
 
+        /// <summary>
+        /// WebSocket registration for help calls, with the same null returns as Sync_PickingList.
+        /// The filters also include the user id, so the calls are scoped to the logged-in user.
+        /// </summary>
         public static async Task<Syvatec.Forms.Services.WebSocket.WebSocketRegisterClass> RA_App_CallMe()
         {
             //Not Setup
