@@ -78,6 +78,8 @@ public static class Screen
         s.AppendLine($"page: {top?.GetType().Name} {top?.Title}" + (Android.OS.PowerManager.ScreenOn ? "" : "  (screen off)"));
         if (top is ContentPage content && content.Content is StackLayout splash && splash.Children.OfType<ActivityIndicator>().Any())
             s.AppendLine("  (loading)");
+        if (SearchBox is SearchHandler search)
+            s.AppendLine($"  {Name(search)}: [{search.Query}]");
         foreach (var e in Visible(top).Where(Shown))
         {
             var name = Name(e) == null ? "" : Name(e) + ": ";
@@ -148,6 +150,13 @@ public static class Screen
         !string.IsNullOrEmpty(e.StyleId) && e.StyleId != e.GetType().Name ? e.StyleId
         : e is Entry && e.Parent?.Parent is Syncfusion.XForms.TextInputLayout.SfTextInputLayout layout ? layout.Hint : null;
 
+    /// <summary>The shell's search box of the top page, while it is shown.</summary>
+    static SearchHandler SearchBox => Shell.GetSearchHandler(Top) is SearchHandler s && s.SearchBoxVisibility != SearchBoxVisibility.Hidden ? s : null;
+
+    /// <summary>The search box's name: the x:Name of the page's field that holds it.</summary>
+    static string Name(SearchHandler search) =>
+        Top.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).FirstOrDefault(f => f.GetValue(Top) == search)?.Name;
+
     static Element Find(string what) => Walk(Top).Where(Shown).FirstOrDefault(e => Name(e) == what || Text(e) == what);
 
     public static bool Tap(string what)
@@ -202,6 +211,11 @@ public static class Screen
 
     public static bool Type(string name, string text)
     {
+        if (SearchBox is SearchHandler search && Name(search) == name)
+        {
+            search.Query = text;
+            return true;
+        }
         if (Find(name) is Entry entry)
         {
             entry.Text = text;

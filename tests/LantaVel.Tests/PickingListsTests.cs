@@ -26,9 +26,11 @@ namespace LantaVel.Tests
                 ViewModel.Filter = filter;
                 ViewModel.Search = search;
                 ViewModel.Refresh();
-                return ViewModel.ItemsSource.Select(g => new[] { g.Key }.Concat(g.Select(i => i.pickinglist)).ToArray()).ToArray();
+                return Groups();
             });
         }
+
+        static string[][] Groups() => ViewModel.ItemsSource.Select(g => new[] { g.Key }.Concat(g.Select(i => i.pickinglist)).ToArray()).ToArray();
 
         [Fact]
         public async Task EachTabGroupsAndOrdersItsLists()
@@ -52,6 +54,21 @@ namespace LantaVel.Tests
             Assert.Equal(new[] { new[] { "Search for \"nobody\"" } }, await Show(0, search: "nobody"));
             Assert.True(ViewModel.IsEmptyList);
             await Show(0);
+        }
+
+        [Fact]
+        public async Task EmptyingTheSearchBoxAfterAHomeSearchShowsAllListsAgain()
+        {
+            await app.SignIn();
+            await Show(2);
+            var page = Forms.LantaVel.PickingListsPage;
+            var box = Shell.GetSearchHandler(page);
+            await app.Run(() => page.SetSearch("P01002"));
+            await app.Until(() => box.Query == "P01002" && !ViewModel.SearchIsHidden);
+            Assert.Equal(new[] { new[] { "Search for \"p01002\"" } }, await app.Run(async () => Groups()));
+            await app.Run(() => box.Query = "");
+            Assert.Equal(new[] { new[] { "HOME", "PL006" }, new[] { "HUB", "PL010" } }, await app.Run(async () => Groups()));
+            Assert.True(ViewModel.SearchIsHidden);
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace LantaVel.Forms.Views
             ListView.ItemTemplate = new RowTemplateSelector();
             SetFilters();
             ViewModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(ViewModel.TabSelected)) SetFilters(); };
+            SearchBox.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(SearchBox.Query)) ApplySearch(SearchBox.Query); };
             MessagingCenter.Subscribe<object>(Syvatec.Forms.Services.SyvatecService.MessageHub, "NewPL", sender => EngageSetup());
         }
 
@@ -37,13 +38,19 @@ namespace LantaVel.Forms.Views
             SetFilters();
         });
 
-        /// <summary>The search typed on the home page: shown in this tab's search box and applied.</summary>
+        /// <summary>The search typed on the home page: shown in this tab's search box, which applies it.</summary>
         public async void SetSearch(string search)
+        {
+            SearchBox.Query = search;
+            await Shell.Current.GoToAsync("//main/pickinglists");
+        }
+
+        /// <summary>The search box's text applied to the lists; an empty one hides the box and shows all.</summary>
+        void ApplySearch(string search)
         {
             ViewModel.Search = search?.ToLower() ?? string.Empty;
             SearchBox.SearchBoxVisibility = string.IsNullOrEmpty(search) ? SearchBoxVisibility.Hidden : SearchBoxVisibility.Expanded;
             ViewModel.Refresh();
-            await Shell.Current.GoToAsync("//main/pickinglists");
         }
 
         /// <summary>Tab 0 filters by the overlines of its lists, the other tabs by status; the empty choice shows all.</summary>
