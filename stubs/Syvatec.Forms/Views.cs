@@ -47,10 +47,13 @@ namespace Syvatec.Forms.Views
                 Reached();
         }
 
-        /// <summary>A page reached (its content made, as a renderer makes it): it updates from its view model, and its button shows if it has one.</summary>
+        /// <summary>A page reached (its content made, as a renderer makes it): the pages are told that scanning may change hands,
+        /// it updates from its view model, and its button shows if it has one.</summary>
         async void Reached()
         {
             (CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent();
+            if (Current == this)
+                MessagingCenter.Send<object>(SyvatecService.MessageHub, "EnableBarcode");
             var page = CurrentPage;
             if (page == null || page == reached)
                 return;

@@ -36,7 +36,7 @@ namespace LantaVel.Tests
             Server.Start();
             Preferences.Set("SyvatecHost", "127.0.0.1:" + port);
             Preferences.Set("RASetup", "STORE");
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => { LastAlert = a.Message; a.SetResult(false); });
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => { LastAlert = a.Message; a.SetResult(Accept); });
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (p, a) => a.SetResult(Answer));
             Activity = await FormsAppCompatActivity.Launch<MainActivity>();
             await Until(() => Application.Current.MainPage is Flyout && PopupNavigation.Instance.PopupStack.Any());
@@ -47,6 +47,9 @@ namespace LantaVel.Tests
             Server.Dispose();
             return Task.CompletedTask;
         }
+
+        /// <summary>Whether alerts are accepted; else they are cancelled.</summary>
+        public bool Accept { get; set; }
 
         /// <summary>What the next prompt is answered with.</summary>
         public string Answer { get; set; }

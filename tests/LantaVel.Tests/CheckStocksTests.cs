@@ -50,6 +50,18 @@ namespace LantaVel.Tests
             vm.Dimensions2.Select(d => $"{d.Code}:{d.stock?.tosell}:{string.Join(",", d.OtherStore.Select(o => o.Description + "=" + o.stock.tosell))}").ToArray();
 
         [Fact]
+        public async Task OnlyTheShownPageTakesAScannedBarcode()
+        {
+            var vm = await Page();
+            await app.Run(() => Shell.Current.GoToAsync("//main/pickinglists"));
+            await app.Run(() => { vm.ProductBarcode.Value = null; Syvatec.Forms.BarcodeReaderService.Read("96385074"); });
+            Assert.Null(await app.Run(async () => vm.ProductBarcode.Value));
+            await Page();
+            await app.Run(() => Syvatec.Forms.BarcodeReaderService.Read("96385074"));
+            await app.Until(() => vm.ProductBarcode.Value == "96385074" && !vm.IsBusy);
+        }
+
+        [Fact]
         public async Task ABadBarcodeKeepsTheSearchDisabledWithItsMessage()
         {
             var vm = await Page();

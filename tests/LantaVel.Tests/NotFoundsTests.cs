@@ -64,5 +64,17 @@ namespace LantaVel.Tests
             await app.Until(() => app.LastAlert != null);
             Assert.Equal("Barcode 999 not found", app.LastAlert);
         }
+
+        [Fact]
+        public async Task AScanReachesThePageShownAgainAfterBack()
+        {
+            await Page();
+            await app.Back();
+            await app.Until(() => Shell.Current.CurrentPage is HomePage);
+            await Page();
+            app.ClearAlert();
+            await app.Run(() => Syvatec.Forms.BarcodeReaderService.Read("999"));
+            await app.Until(() => app.LastAlert == "Barcode 999 not found");
+        }
     }
 }

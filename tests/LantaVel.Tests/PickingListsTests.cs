@@ -44,6 +44,17 @@ namespace LantaVel.Tests
         }
 
         [Fact]
+        public async Task AListWithoutCustomerIsGroupedFirstInTheWaitingTab()
+        {
+            await app.SignIn();
+            var item = Forms.LantaVel.PickingListItems.Single(i => i.pickinglist == "PL004");
+            item.customer = null;
+            try { Assert.Equal(new[] { new[] { "", "PL004" }, new[] { "B", "PL005" } }, await Show(1)); }
+            finally { item.customer = "Rossi Mario"; }
+            await Show(0);
+        }
+
+        [Fact]
         public async Task FilterAndSearchNarrowTheTabAndShowTheirCaptionWhenNothingMatches()
         {
             await app.SignIn();
@@ -69,6 +80,18 @@ namespace LantaVel.Tests
             await app.Run(() => box.Query = "");
             Assert.Equal(new[] { new[] { "HOME", "PL006" }, new[] { "HUB", "PL010" } }, await app.Run(async () => Groups()));
             Assert.True(ViewModel.SearchIsHidden);
+        }
+
+        [Fact]
+        public async Task ABarcodeScannedOnTheHomePageSearchesThePickingLists()
+        {
+            await app.SignIn();
+            await app.Run(() => Shell.Current.GoToAsync("//main/home"));
+            await app.Until(() => Shell.Current.CurrentPage is HomePage);
+            var box = Shell.GetSearchHandler(Forms.LantaVel.PickingListsPage);
+            await app.Run(() => Syvatec.Forms.BarcodeReaderService.Read("P01002"));
+            await app.Until(() => box.Query == "P01002" && Shell.Current.CurrentPage is PickingListsPage);
+            await app.Run(() => box.Query = "");
         }
 
         [Fact]

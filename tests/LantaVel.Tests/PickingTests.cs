@@ -109,6 +109,10 @@ namespace LantaVel.Tests
                 Assert.Equal("Gift card GC0001 already read.", vm.ErrorMessage);
                 Assert.False(await Scan(vm, "GC0002"));
                 Assert.Equal("Required amount of Gift card 50 exceeded.", vm.ErrorMessage);
+
+                await app.Run(() => { vm.Current = Line(vm, "GIFT"); vm.ResetQta(); });
+                Assert.Equal("Total: 0 items", vm.TotalQuantity);
+                Assert.True(await Scan(vm, "GC0001"));
             }
             finally
             {
@@ -138,6 +142,50 @@ namespace LantaVel.Tests
         }
 
         [Fact]
+        public async Task AReopenedLineThatIsNotFullyPickedDisablesClosingAgain()
+        {
+            var vm = await Pick("PL001");
+            var button = await app.Run(async () => AppFixture.All<Button>(Shell.Current.CurrentPage).Single(b => b.Command == vm.ClosePickingCommand));
+            try
+            {
+                await Scan(vm, JEANS);
+                await app.Run(() => vm.NotFoundCommand.Execute(Line(vm, "P1")));
+                await app.Until(() => button.IsEnabled);
+                app.Accept = true;
+                Assert.True(await Scan(vm, T_SHIRT));
+                await app.Until(() => !button.IsEnabled);
+            }
+            finally
+            {
+                app.Accept = false;
+                await Leave(vm, "PL001");
+            }
+        }
+
+        [Fact]
+        public async Task AListWithoutPricesOrCustomerNameOpensWithNoCustomerShown()
+        {
+            var product = app.Server.Data["products"].Single(p => (string)p["productcode"] == "P1");
+            var list = app.Server.Data["pickinglists"].Single(p => (string)p["pickinglist"] == "PL001");
+            var saved = list.DeepClone();
+            var price = product["price"];
+            product["price"] = null;
+            list["cname"] = list["csurname"] = null;
+            try
+            {
+                var vm = await Pick("PL001");
+                Assert.False(vm.CustomerNameVisible);
+                await Leave(vm, "PL001");
+            }
+            finally
+            {
+                product["price"] = price;
+                var lists = (JArray)app.Server.Data["pickinglists"];
+                lists[lists.IndexOf(list)] = saved;
+            }
+        }
+
+        [Fact]
         public async Task ClosingSavesThePickedQuantitiesAndTheParcelsOnTheServer()
         {
             var saved = app.Server.Data["pickinglists"].Single(p => (string)p["pickinglist"] == "PL001").DeepClone();
@@ -162,6 +210,28 @@ namespace LantaVel.Tests
                 Assert.Equal(new[] { 2, 1 }, list["lines"].Select(l => (int)l["quantityallocated"]));
                 Assert.Equal(JTokenType.Null, list["locked_by"].Type);
                 Assert.DoesNotContain(Forms.LantaVel.PickingListItems, i => i.pickinglist == "PL001");
+            }
+            finally
+            {
+                var lists = (JArray)app.Server.Data["pickinglists"];
+                lists[lists.IndexOf(list)] = saved;
+                await app.Run(() => Forms.Services.SyvatecService.GetPickingLists());
+            }
+        }
+
+        [Fact]
+        public async Task ClosingAListThatIsNotAHomeDeliverySendsOneParcel()
+        {
+            var saved = app.Server.Data["pickinglists"].Single(p => (string)p["pickinglist"] == "PL002").DeepClone();
+            var vm = await Pick("PL002");
+            await Scan(vm, SNEAKERS);
+            await app.Run(() => vm.NotFoundCommand.Execute(Line(vm, "GIFT")));
+            await app.Run(() => vm.ClosePickingCommand.Execute(null));
+            var list = app.Server.Data["pickinglists"].Single(p => (string)p["pickinglist"] == "PL002");
+            try
+            {
+                await app.Until(() => (int)list["status"] == 4 && Shell.Current.Navigation.NavigationStack.Count == 1);
+                Assert.Equal(1, (int)list["parcelsnumber"]);
             }
             finally
             {

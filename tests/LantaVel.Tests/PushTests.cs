@@ -73,6 +73,11 @@ namespace LantaVel.Tests
             await app.Until(() => !Forms.LantaVel.CallMe_Request.ViewModel.ItemsSource.Any());
             Assert.StartsWith("The call was taken by", await app.Run(() => Service.ManageCallMe(call.envelope.messageid)));
             await app.Back();
+
+            var host = Xamarin.Essentials.Preferences.Get("SyvatecHost", null);
+            Xamarin.Essentials.Preferences.Set("SyvatecHost", "127.0.0.1:1");
+            try { Assert.Contains("refused", await app.Run(() => Service.CallMe("Aisle 5"))); }
+            finally { Xamarin.Essentials.Preferences.Set("SyvatecHost", host); }
         }
     }
 }

@@ -130,11 +130,12 @@ namespace LantaVel.Forms.Services
                                                                                     // An alert appears only when the server sends a
                                                                                     // message. A failure with no message returns
                                                                                     // silently and leaves the current list unchanged.
-                                                                                    if (!String.IsNullOrEmpty(success_result.error?.message))
+                                                                                    var message = success_result.error?.message;
+                                                                                    if (!String.IsNullOrEmpty(message))
                                                                                     {
                                                                                         Syvatec.Forms.Syvatec.InvokeOnMainThread(async () =>
                                                                                         {
-                                                                                            await Syvatec.Forms.Syvatec.DisplayAlert(Xamarin.Essentials.AppInfo.Name, success_result.error?.message, null, Syvatec.Forms.Resources.AppResources.Done);
+                                                                                            await Syvatec.Forms.Syvatec.DisplayAlert(Xamarin.Essentials.AppInfo.Name, message, null, Syvatec.Forms.Resources.AppResources.Done);
                                                                                         });
                                                                                     }
                                                                                     // Returning here leaves result false.
@@ -708,10 +709,8 @@ namespace LantaVel.Forms.Services
             String result = null;
 
             var commands = "/execservice.vcmd?commands=OmniCommerce_SaveTracking doc_number({0})";
-            // Compared with String.Empty, so a null barcode takes the two-argument command, and
-            // String.Format then inserts it as empty. The check below uses IsNullOrEmpty, so that
-            // same null call expects a picking-list id back.
-            if (barcode != String.Empty)
+            // A null or empty barcode takes the lookup command, as the check below expects.
+            if (!String.IsNullOrEmpty(barcode))
                 commands = "/execservice.vcmd?commands=OmniCommerce_SaveTracking doc_number({0}) tracking_number({1})";
 
             await Syvatec.Forms.Services.SyvatecService.RestService.MakeRequest<jsonRootobject, Models.jsonSavetracking>(
@@ -764,9 +763,8 @@ namespace LantaVel.Forms.Services
             Models.jsonNotfoundsquery[] result = null;
 
             var commands = "/execservice.vcmd?commands=OmniCommerce_GetProductsNotFound store(" + storeid + ") setup(" + LantaVel.RASetup + ")";
-            // Same caveat as SaveTracking: a null barcode passes this test and is inserted as
-            // barcode().
-            if (barcode != String.Empty)
+            // As in SaveTracking, a null barcode asks for the whole list too.
+            if (!String.IsNullOrEmpty(barcode))
                 commands = "/execservice.vcmd?commands=OmniCommerce_GetProductsNotFound store(" + storeid + ") barcode(" + barcode + ") setup(" + LantaVel.RASetup + ")";
 
             await Syvatec.Forms.Services.SyvatecService.RestService.MakeRequest<jsonRootobject, Models.jsonNotfoundsquery[]>(
@@ -865,6 +863,7 @@ namespace LantaVel.Forms.Services
             catch (Exception e)
             {
                 await Syvatec.Forms.Syvatec.DisplayAlert(e.Message);
+                result = e.Message;
             }
 
             return result;

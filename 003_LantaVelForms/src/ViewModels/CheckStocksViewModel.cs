@@ -156,6 +156,7 @@ namespace LantaVel.Forms.ViewModels
             if(!IsVisible)
             {
                 Validated = false;
+                SearchCommand.ChangeCanExecute();
                 return;
             }
 

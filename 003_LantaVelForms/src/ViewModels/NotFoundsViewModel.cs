@@ -132,9 +132,10 @@ namespace LantaVel.Forms.ViewModels
 
                 ItemsSource = notFounds != null ? new ObservableCollection<jsonNotfoundsquery>(notFounds) : null;
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 ItemsSource = null;
+                await Syvatec.Forms.Syvatec.DisplayAlert(e.Message);
             }
 
             OnPropertyChanged("ItemsSource");

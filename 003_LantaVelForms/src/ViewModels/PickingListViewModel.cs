@@ -194,8 +194,10 @@ namespace LantaVel.Forms.ViewModels {
 					// sink under open ones in the descending order of Refresh.
 					item.sequence -= 1000;
 					item.close_status = 3;
-					Syvatec.Forms.Syvatec.InvokeOnMainThread(() => ((Command)ClosePickingCommand).ChangeCanExecute());
 				}
+				// Closing is weighed again on each unit: a fully picked line may allow it, a reopened
+				// one blocks it.
+				Syvatec.Forms.Syvatec.InvokeOnMainThread(() => ((Command)ClosePickingCommand).ChangeCanExecute());
 				OnPropertyChanged(nameof(TotalQuantity));
 				OnPropertyChanged(nameof(TotalAmount));
 				OnPropertyChanged(nameof(TotalVisibled));
@@ -331,7 +333,7 @@ namespace LantaVel.Forms.ViewModels {
 		}
 
 		public string CustomerName {
-			get { return $"{Root.cname} {Root.csurname}"; }
+			get { return $"{Root.cname} {Root.csurname}".Trim(); }
 		}
 
 		public bool CustomerNameVisible {
@@ -354,12 +356,11 @@ namespace LantaVel.Forms.ViewModels {
 
 			total_quantity = 0;
 			total_amount = .0f;
-			// Currency comes from the first product's price; with products present, a first
-			// product without a price would throw here.
+			// Currency comes from the first product's price, and stays unset when it has none.
 			if (root.products != null)
-				currency = root.products.FirstOrDefault()?.price.currency;
+				currency = root.products.FirstOrDefault()?.price?.currency;
 			else if (root.associatedpls.Length > 0)
-				currency = root.associatedpls.FirstOrDefault()?.products?.FirstOrDefault()?.price.currency;
+				currency = root.associatedpls.FirstOrDefault()?.products?.FirstOrDefault()?.price?.currency;
 			else
 				currency = String.Empty;
 			BarcodeSequence.Clear();
@@ -553,7 +554,7 @@ namespace LantaVel.Forms.ViewModels {
 			}
 		}
 
-		int parcelsNumber;
+		int parcelsNumber = 1;
 		public int ParcelsNumber {
 			get => parcelsNumber;
 			set {
@@ -630,9 +631,17 @@ namespace LantaVel.Forms.ViewModels {
 
 		public void ResetQta() {
 			if (Current != null) {
+				// Resetting takes the line's units out of the running totals, drops its flashed units
+				// and gift card codes, stamps a fresh top sequence and reopens the line; the scan
+				// history is left unchanged.
+				total_quantity -= Current.quantityallocated;
+				if (Current.price != null)
+					total_amount -= Current.price.value * Current.quantityallocated;
 				Current.quantityallocated = 0;
-				// Resetting stamps a fresh top sequence and reopens the line, but the running
-				// totals and the scan history are left unchanged.
+				Current.quantityflashed = 0;
+				Current.giftcardcodes = null;
+				OnPropertyChanged(nameof(TotalQuantity));
+				OnPropertyChanged(nameof(TotalAmount));
 				Current.sequence = sequence++;
 				Current.close_status = 0;
 				Syvatec.Forms.Syvatec.InvokeOnMainThread(() => ((Command)ClosePickingCommand).ChangeCanExecute());

@@ -134,8 +134,8 @@ namespace LantaVel.Forms.ViewModels
 			if ((string.IsNullOrEmpty(Filter)) && (string.IsNullOrEmpty(Search)))
 			{
 				// Tab 0 groups by heading in priority order, tab 1 groups by the first letter of
-				// customer, and every other tab groups by overline. Tab 1 throws if a customer is
-				// null or empty because of Substring(0, 1).
+				// customer (an empty group key for a list without one), and every other tab groups
+				// by overline.
 				var query = tabSelected switch
 				{
 					0 => LantaVel.PickingListItems
@@ -149,7 +149,7 @@ namespace LantaVel.Forms.ViewModels
 						.OrderBy(item => item.customer)
 						.ThenBy(item => item.heading)
 						.ThenBy(item => item.plcode)
-						.GroupBy(item => item.customer.Substring(0, 1)),
+						.GroupBy(item => string.IsNullOrEmpty(item.customer) ? string.Empty : item.customer.Substring(0, 1)),
 					_ => LantaVel.PickingListItems
 						.Where(item => item.tab == tabSelected)
 						.OrderBy(item => item.priority)

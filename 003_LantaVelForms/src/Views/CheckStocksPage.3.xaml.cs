@@ -21,6 +21,7 @@ namespace LantaVel.Forms.Views
 		IPageHasViewModel, ICanCancelClosePage, IFABPage
     {
 		ProductImagePanVM productImagePanVM = new ProductImagePanVM();
+		FABSnackView fabSnackView;
 
 		public CheckStocksPage()
         {
@@ -48,7 +49,9 @@ namespace LantaVel.Forms.Views
             else
                 ecProductCode.SetFocus(500);
 
-			MainGrid.AddSubView(new FABSnackView(), hostingRow: 0, hostingColumn: 1, setBindingContext: true);
+			// The overlay is added on the first appearance only.
+			if (fabSnackView == null)
+				MainGrid.AddSubView(fabSnackView = new FABSnackView(), hostingRow: 0, hostingColumn: 1, setBindingContext: true);
 			prepareFab("check");
         }
 
@@ -71,20 +74,22 @@ namespace LantaVel.Forms.Views
         {
             if (IsVisible)
             {
-                if (code != ecProductCode.Text)
+                if ((code == null ? null : App.GetOnlyNumbericCode(code)) != ecProductCode.Text)
                 {
                     // Codes of three characters or fewer never trigger a search; for those, only
                     // the idle timeout below can clear the page.
                     if ((code ?? "").Count() > 3)
                     {
-                        // The field is filled with the numeric-only form, so a rescan of the same
-                        // code matches the Text check above and skips a second search.
+                        // The field is filled with the numeric-only form, which the Text check above
+                        // compares, so a rescan of the same code skips a second search.
                         code = App.GetOnlyNumbericCode(code);
                         ecProductCode.Text = code;
                         // savedCode is set on the main thread; CanCancelClose compares it with the
                         // loaded product's code.
                         Device.BeginInvokeOnMainThread(() => savedCode = code);
 
+                        // A reset after the idle timeout detached the chip group; it is put back.
+                        scrollDimensions1.Content = chipsDimensions1;
                         productImagePanVM.SearchAndLoadProduct(code);
                     }
                     else if (DateTime.Now > App.LastCodeDetect + new TimeSpan(0, 0, 30))
@@ -94,8 +99,8 @@ namespace LantaVel.Forms.Views
                         ecProductBarcode.Text = "";
                         colorsCarousel.ItemsSource = null;
                         chipsDimensions1.ItemsSource = null;
-                        // The chip group is also detached from its ScrollView here, so later sizes
-                        // have no host until the view is rebuilt.
+                        // The chip group is also detached from its ScrollView here, until the next
+                        // product search puts it back.
                         scrollDimensions1.Content = null;
                         chipsDimensions1.IsVisible = false;
                     }

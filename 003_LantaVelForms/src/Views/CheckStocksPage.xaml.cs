@@ -50,9 +50,20 @@ namespace LantaVel.Forms.Views
             }
 
             service = DependencyService.Get<IBarcodeReaderService>();
-            // The subscriber key is the private object rather than the page, so only code holding
-            // this same object can unsubscribe it.
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // Barcodes are taken only while the page is shown. The subscriber key is the private
+            // object rather than the page, so only code holding this same object can unsubscribe it.
             MessagingCenter.Subscribe<object, string>(obj, "Barcode", BarcodeSubscription);
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            MessagingCenter.Unsubscribe<object, string>(obj, "Barcode");
         }
 
         public void StartUpdating()

@@ -82,9 +82,10 @@ namespace LantaVel.Forms.Views
 					//Message the user and change search to not include GPS
 					await homePage.DisplayAlert(Syvatec.Forms.Helpers.Settings.LocationServicesNotPermitted, Syvatec.Forms.Helpers.Settings.LocationServicesNotPermittedMessage, Syvatec.Forms.Helpers.Settings.Ok);
 					// When location permission is refused, the filter and sort fall back to
-					// options that need no GPS position.
+					// options that need no GPS position, and so does the query.
 					Filtering = FilterOptions.Nothing;
 					Sorting = SortOptions.Updated;
+					QueryString = string.Format(Syvatec.Forms.Helpers.Settings.PickGlobalQuery, null, null, UserSettings.WorkAreaId);
 					}
 				}
 			else
@@ -93,6 +94,8 @@ namespace LantaVel.Forms.Views
 				// slots are left blank and only the work area is filled.
 				QueryString = string.Format(Syvatec.Forms.Helpers.Settings.PickGlobalQuery, null, null, UserSettings.WorkAreaId);
 				}
+			// Listeners build the list from QueryString, as after RefreshView.
+			QueryRequested?.Invoke(this, new EventArgs());
 			}
 
 		/*****

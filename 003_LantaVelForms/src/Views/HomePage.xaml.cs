@@ -71,9 +71,10 @@ namespace LantaVel.Forms.Views
                 if (enableBarcode && ViewModel.IsLogged)
                 {
                     ViewModel.IsBusy = true;
-                    // The short delay gives the busy state a chance to render before the handler
-                    // finishes.
+                    // The short delay gives the busy state a chance to render before the scanned code
+                    // goes to the picking list search, as a typed one does.
                     await System.Threading.Tasks.Task.Delay(50);
+                    LantaVel.PickingListsPage?.SetSearch(code);
                 }
             });
         }
@@ -175,7 +176,7 @@ namespace LantaVel.Forms.Views
             {
                 ViewModel.IsBusy = true;
                 await System.Threading.Tasks.Task.Delay(50);
-                LantaVel.PickingListsPage.SetSearch(entry.Text);
+                LantaVel.PickingListsPage?.SetSearch(entry.Text);
                 entry.Text = null;
             }
         }

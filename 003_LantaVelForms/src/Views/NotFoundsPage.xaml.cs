@@ -23,8 +23,8 @@ namespace LantaVel.Forms.Views
         private Object obj;
 
         /// <summary>
-        /// Everything the page needs (view model, swipe template, popup, barcode service,
-        /// subscription) is built here once; the subscription stays until CheckIfClose removes it.
+        /// Everything the page needs (view model, swipe template, popup, barcode service) is built
+        /// here once; the barcode subscription is made each time the page is shown.
         /// </summary>
         public NotFoundsPage()
         {
@@ -46,11 +46,23 @@ namespace LantaVel.Forms.Views
 
             service = DependencyService.Get<IBarcodeReaderService>();
             BackButtonPressed = false;
+        }
 
-            // obj is the subscriber key, so the later Unsubscribe with the same obj removes
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // Barcodes are taken only while the page is shown, again after CheckIfClose has closed
+            // it. obj is the subscriber key, so the later Unsubscribe with the same obj removes
             // exactly this subscription.
+            obj = obj ?? new Object();
             MessagingCenter.Subscribe<object, string>(obj, "Barcode", BarcodeSubscription);
+        }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            if (obj != null)
+                MessagingCenter.Unsubscribe<object, string>(obj, "Barcode");
         }
         private bool isTapped = false;
         private bool scanning = false;
@@ -223,7 +235,7 @@ namespace LantaVel.Forms.Views
             pullToRefresh.IsRefreshing = true; // Open the view
             // The refresh indicator stays visible for two seconds before the list is reloaded.
             await Task.Delay(2000);
-            ViewModel.Refresh(); // Update the contents
+            await ViewModel.Refresh(); // Update the contents
             pullToRefresh.IsRefreshing = false; // Close the view
         }
 
