@@ -26,7 +26,7 @@ namespace LantaVel.Droid.Services
   {
     public string GetDocumentsFolder()
     {
-      if (DeviceInfo.VersionString.StartsWith("11"))
+      if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
         return ((Context)MainActivity.Current).GetExternalFilesDir(Environment.DirectoryDownloads).AbsolutePath; ;
       return Environment.GetExternalStoragePublicDirectory(Environment.DirectoryDownloads)
         .AbsolutePath;
@@ -56,11 +56,8 @@ namespace LantaVel.Droid.Services
               ((Context)MainActivity.Current).ContentResolver, "install_non_market_apps", 0) ==
             0)
         {
-          ((Activity)MainActivity.Current).StartActivityForResult(new Intent(
-            "android.settings.MANAGE_UNKNOWN_APP_SOURCES", Android.Net.Uri.Parse(
-#pragma warning disable CS0618 // Type or member is obsolete
-              "package:" + Android.App.Application.Context.PackageName)), 1002);
-#pragma warning restore CS0618 // Type or member is obsolete
+          // Before Android 8 unknown sources are one switch in the security settings.
+          ((Activity)MainActivity.Current).StartActivityForResult(new Intent(Settings.ActionSecuritySettings), 1002);
           return false;
         }
 
@@ -71,11 +68,7 @@ namespace LantaVel.Droid.Services
       if (Settings.Global.GetInt(
             ((Context)MainActivity.Current).ContentResolver, "install_non_market_apps", 0) == 0)
       {
-        ((Activity)MainActivity.Current).StartActivityForResult(new Intent(
-          "android.settings.MANAGE_UNKNOWN_APP_SOURCES", Android.Net.Uri.Parse(
-#pragma warning disable CS0618 // Type or member is obsolete
-            "package:" + Android.App.Application.Context.PackageName)), 1002);
-#pragma warning restore CS0618 // Type or member is obsolete
+        ((Activity)MainActivity.Current).StartActivityForResult(new Intent(Settings.ActionSecuritySettings), 1002);
         return false;
       }
 

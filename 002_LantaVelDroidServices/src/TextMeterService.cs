@@ -11,6 +11,7 @@ namespace LantaVel.Droid.Services
   public class TextMeterService : ITextMeterService
   {
     Typeface textTypeface;
+    string textTypefaceName;
 
     public double MeasureTextSize(string text, double width, double fontSize, string fontName = null)
     {
@@ -36,7 +37,11 @@ namespace LantaVel.Droid.Services
       if (fontName == null)
         return Typeface.Default;
 
-      textTypeface ??= Typeface.Create(fontName, TypefaceStyle.Normal);
+      if (textTypefaceName != fontName)
+      {
+        textTypeface = Typeface.Create(fontName, TypefaceStyle.Normal);
+        textTypefaceName = fontName;
+      }
 
       return textTypeface;
     }

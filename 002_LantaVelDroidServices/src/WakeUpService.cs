@@ -23,10 +23,14 @@ namespace LantaVel.Droid.Services
     {
       MainActivity.Current.BringToFront();
       var pm = (PowerManager)Application.Context.GetSystemService(Context.PowerService);
-      _wakeLock = null;
+      // A lock still held from an earlier call is kept for Sleep to release, or released before
+      // a new one wakes the screen again.
+      if (_wakeLock?.IsHeld != true)
+        _wakeLock = null;
       var isScreenOn = pm.IsInteractive;
       if (!isScreenOn)
       {
+        _wakeLock?.Release();
         _wakeLock = pm.NewWakeLock(WakeLockFlags.ScreenDim |
                                    WakeLockFlags.AcquireCausesWakeup, 
                                    "LantaVel:WakeUp");

@@ -27,6 +27,7 @@ namespace Android.Content
 
     public class Intent
     {
+        public Intent(string action) => Action = action;
         public Intent(string action, Net.Uri uri) { Action = action; Data = uri; }
         public Intent(Context context, Java.Lang.Class type) { }
         public string Action { get; private set; }
@@ -155,6 +156,8 @@ namespace Android.Provider
 {
     public static class Settings
     {
+        public const string ActionSecuritySettings = "android.settings.SECURITY_SETTINGS";
+
         public static class Secure
         {
             public static int GetInt(Content.ContentResolver resolver, string name, int fallback) => Global.GetInt(resolver, name, fallback);

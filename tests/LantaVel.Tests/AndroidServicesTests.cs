@@ -65,6 +65,7 @@ namespace LantaVel.Tests
         [Theory]
         [InlineData("29", "storage/Download")]
         [InlineData("30", "storage/Android/data/com.lantavel/files/Download")]
+        [InlineData("31", "storage/Android/data/com.lantavel/files/Download")]
         public async Task AnOlderVersionLandsInTheDocumentsFolderWithTheInstruction(string sdk, string folder)
         {
             Preferences.Set("can_request_package_installs", "true");
@@ -95,20 +96,19 @@ namespace LantaVel.Tests
         }
 
         [Theory]
-        [InlineData("30", "can_request_package_installs", "true", true)]
-        [InlineData("22", "install_non_market_apps", "1", true)]
-        [InlineData("22", "install_non_market_apps", "0", false)]
-        [InlineData("16", "install_non_market_apps", "0", false)]
-        public async Task InstallsFromOtherSourcesAreAskedForInTheSettingsWhenNotAllowed(string sdk, string setting, string value, bool allowed)
+        [InlineData("30", "can_request_package_installs", "true", null)]
+        [InlineData("22", "install_non_market_apps", "1", null)]
+        [InlineData("22", "install_non_market_apps", "0", "android.settings.SECURITY_SETTINGS ")]
+        [InlineData("16", "install_non_market_apps", "0", "android.settings.SECURITY_SETTINGS ")]
+        public async Task InstallsFromOtherSourcesAreAskedForInTheSettingsWhenNotAllowed(string sdk, string setting, string value, string asked)
         {
             Preferences.Set("sdk_int", sdk);
             Preferences.Set(setting, value);
             Activity.Started.Clear();
             try
             {
-                Assert.Equal(allowed, DependencyService.Get<IFileSystemService>().CheckInstallNonMarketApps());
-                Assert.Equal(allowed ? new string[0] : new[] { "android.settings.MANAGE_UNKNOWN_APP_SOURCES package:com.lantavel" },
-                    Activity.Started.Select(i => $"{i.Action} {i.Data}"));
+                Assert.Equal(asked == null, DependencyService.Get<IFileSystemService>().CheckInstallNonMarketApps());
+                Assert.Equal(asked == null ? new string[0] : new[] { asked }, Activity.Started.Select(i => $"{i.Action} {i.Data}"));
             }
             finally { await Restore("sdk_int", setting); }
         }
@@ -190,9 +190,12 @@ namespace LantaVel.Tests
                 other.Attributes["deviceid"] = new[] { "device-2" };
                 await Syvatec.Forms.Services.WebSocket.WebSocketService.Poll(other);
                 await app.Until(() => Android.OS.PowerManager.ScreenOn && MainActivity.AppIsOpen);
-                var call = Forms.LantaVel.CallMe_Request.ViewModel.ItemsSource.Single(c => c.callme.reference == "Aisle 9");
+                Assert.Equal(string.Empty, await app.Run(() => Service.CallMe("Aisle 10")));
+                await Syvatec.Forms.Services.WebSocket.WebSocketService.Poll(other);
+                await app.Until(() => Forms.LantaVel.CallMe_Request.ViewModel.ItemsSource.Count == 2);
 
-                Assert.Equal(string.Empty, await app.Run(() => Service.ManageCallMe(call.envelope.messageid)));
+                foreach (var call in Forms.LantaVel.CallMe_Request.ViewModel.ItemsSource.ToList())
+                    Assert.Equal(string.Empty, await app.Run(() => Service.ManageCallMe(call.envelope.messageid)));
                 await Syvatec.Forms.Services.WebSocket.WebSocketService.Poll(other);
                 await app.Until(() => !Android.OS.PowerManager.ScreenOn && !MainActivity.AppIsOpen);
             }
