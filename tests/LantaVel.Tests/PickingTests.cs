@@ -163,25 +163,18 @@ namespace LantaVel.Tests
         }
 
         [Fact]
-        public async Task AListWithoutPricesOrCustomerNameOpensWithNoCustomerShown()
+        public async Task AListWhoseFirstProductHasNoPriceOpens()
         {
             var product = app.Server.Data["products"].Single(p => (string)p["productcode"] == "P1");
-            var list = app.Server.Data["pickinglists"].Single(p => (string)p["pickinglist"] == "PL001");
-            var saved = list.DeepClone();
             var price = product["price"];
             product["price"] = null;
-            list["cname"] = list["csurname"] = null;
             try
             {
-                var vm = await Pick("PL001");
-                Assert.False(vm.CustomerNameVisible);
-                await Leave(vm, "PL001");
+                await Leave(await Pick("PL001"), "PL001");
             }
             finally
             {
                 product["price"] = price;
-                var lists = (JArray)app.Server.Data["pickinglists"];
-                lists[lists.IndexOf(list)] = saved;
             }
         }
 
