@@ -35,11 +35,15 @@ namespace LantaVel.Tests
             await app.Run(() => { foreach (var l in vm.Root.products) l.close_status = 0; });
             await app.Back();
             if (saved != null)
-            {
-                var lists = (JArray)app.Server.Data["pickinglists"];
-                lists[lists.IndexOf(lists.Single(p => (string)p["pickinglist"] == pickinglist))] = saved;
-                await app.Run(() => Forms.Services.SyvatecService.GetPickingLists());
-            }
+                await Restore(pickinglist, saved);
+        }
+
+        /// <summary>The server's list put back as it was saved, and the lists loaded again.</summary>
+        async Task Restore(string pickinglist, JToken saved)
+        {
+            var lists = (JArray)app.Server.Data["pickinglists"];
+            lists[lists.IndexOf(lists.Single(p => (string)p["pickinglist"] == pickinglist))] = saved;
+            await app.Run(() => Forms.Services.SyvatecService.GetPickingLists());
         }
 
         [Fact]
@@ -206,9 +210,7 @@ namespace LantaVel.Tests
             }
             finally
             {
-                var lists = (JArray)app.Server.Data["pickinglists"];
-                lists[lists.IndexOf(list)] = saved;
-                await app.Run(() => Forms.Services.SyvatecService.GetPickingLists());
+                await Restore((string)list["pickinglist"], saved);
             }
         }
 
@@ -228,9 +230,7 @@ namespace LantaVel.Tests
             }
             finally
             {
-                var lists = (JArray)app.Server.Data["pickinglists"];
-                lists[lists.IndexOf(list)] = saved;
-                await app.Run(() => Forms.Services.SyvatecService.GetPickingLists());
+                await Restore((string)list["pickinglist"], saved);
             }
         }
     }
