@@ -48,9 +48,10 @@ namespace LantaVel.Tests
         {
             await app.SignIn();
             var item = Forms.LantaVel.PickingListItems.Single(i => i.pickinglist == "PL004");
+            var customer = item.customer;
             item.customer = null;
             try { Assert.Equal(new[] { new[] { "", "PL004" }, new[] { "B", "PL005" } }, await Show(1)); }
-            finally { item.customer = "Rossi Mario"; }
+            finally { item.customer = customer; }
             await Show(0);
         }
 
